@@ -1,0 +1,8 @@
+namespace TontinardApp.Utils
+{
+    public class ActivSessionGlobalData
+    {
+        public string CustomerName { get; set; }
+
+    }
+}

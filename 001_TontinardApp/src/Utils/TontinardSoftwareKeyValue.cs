@@ -1,0 +1,8 @@
+namespace TontinardApp.Utils
+{
+    public class TontinardSoftwareKeyValue
+    {
+        public string Signature { get; set; }
+        public string CustumerKey { get; set; }
+    }
+}

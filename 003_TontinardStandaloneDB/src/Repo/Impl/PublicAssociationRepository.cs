@@ -1,0 +1,354 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using TontinardDtos;
+using TontinardStandaloneDB.CustomDbContext;
+using TontinardStandaloneDB.Repo.Interface;
+using Newtonsoft.Json;
+using Microsoft.EntityFrameworkCore;
+using System.Linq.Expressions;
+
+namespace TontinardStandaloneDB.Repo.Impl
+{
+    public class PublicAssociationRepository : IPublicAssociationRepository
+    {
+        string[] args;
+        public PublicAssociationRepository(string sqliteDatabaseConnectionString)
+        {
+            // An empty string is rejected the same way as null.
+            if (string.IsNullOrEmpty(sqliteDatabaseConnectionString))
+            {
+                throw new ArgumentNullException("ConnectionString should not be null");
+            }
+            // The connection string is handed to the context factory as its only argument on every
+            // call, so each method opens its own short-lived context.
+            args = new string[] { sqliteDatabaseConnectionString };
+        }
+        public void CreateCalanderYear(CalanderYear calanderYear)
+        {
+            // The current mandate is read through its own context before the transaction opens, so
+            // it is a detached copy; Update attaches it to the new context and writes its full
+            // state back.
+            var currentCalanderYear = GetCurrentCalanderYear(calanderYear.CustomerId);
+            using (var dbContextfactory = new ApplicationDbContextFactory())
+            {
+                using (var dbContext = dbContextfactory.CreateDbContext(args))
+                {
+                    using (var transaction = dbContext.Database.BeginTransaction())
+                    {
+                        try
+                        {
+                            // Demoting the old current mandate and adding the new one share one
+                            // transaction, so a failure leaves neither change and the customer
+                            // never ends up with two current mandates or none.
+                            if (!(currentCalanderYear is null))
+                            {
+                                currentCalanderYear.IsCurrent = false;
+                                dbContext.CalanderYears.Update(currentCalanderYear);
+                                dbContext.SaveChanges();
+                            }
+                            calanderYear.IsCurrent = true;
+                            dbContext.CalanderYears.Add(calanderYear);
+                            dbContext.SaveChanges();
+                            transaction.Commit();
+                        }
+                        catch (Exception e)
+                        {
+                            throw e;
+                        }
+                    }
+                }
+            }
+        }
+
+        public void CreateCashflowPublicAssociation(CashflowPublicAssociation cashflowPublicAssociation)
+        {
+            using (var dbContextfactory = new ApplicationDbContextFactory())
+            {
+                using (var dbContext = dbContextfactory.CreateDbContext(args))
+                {
+                    using (var transaction = dbContext.Database.BeginTransaction())
+                    {
+                        try
+                        {
+                            cashflowPublicAssociation.CreationDate = DateTime.Now;
+                            cashflowPublicAssociation.ModificationDate = DateTime.Now;
+                            dbContext.CashflowPublicAssociations.Add(cashflowPublicAssociation);
+                            dbContext.SaveChanges();
+                            // The history row is built by a JSON round trip, so it copies every
+                            // property whose name matches on CashflowPublicAssociationHist,
+                            // including the id assigned by the first SaveChanges just above; the
+                            // entry must be saved first for that id to be present.
+                            var histValue = JsonConvert.DeserializeObject<CashflowPublicAssociationHist>(JsonConvert.SerializeObject(cashflowPublicAssociation));
+                            histValue.ActionDate = DateTime.Now;
+                            histValue.Action = CrudAction.Create;
+                            dbContext.CashflowPublicAssociationHists.Add(histValue);
+                            dbContext.SaveChanges();
+                            transaction.Commit();
+                        }
+                        catch (Exception e)
+                        {
+                            throw e;
+                        }
+                    }
+                }
+            }
+        }
+
+        public void DeleteCalanderYear(int CalanderYearId)
+        {
+            using (var dbContextfactory = new ApplicationDbContextFactory())
+            {
+                using (var dbContext = dbContextfactory.CreateDbContext(args))
+                {
+                    // Mandates that already hold cash-flow entries are never deleted, which keeps
+                    // every entry tied to an existing mandate.
+                    if (dbContext.CashflowPublicAssociations.Any(cash => cash.CalanderYearId == CalanderYearId))
+                    {
+                        throw new TontinardDbActionNotAllowdException("Il existe deja des transactions pour ce mandat. Il ne saurait être supprimé");
+                    }
+                }
+
+                using (var dbContext = dbContextfactory.CreateDbContext(args))
+                {
+                    var entity = dbContext.CalanderYears.FirstOrDefault(t => t.CalanderYearId == CalanderYearId);
+                    // An unknown id gives a null entity here and throws a NullReferenceException
+                    // rather than the domain exception.
+                    if (entity.IsCurrent)
+                    {
+                        throw new TontinardDbActionNotAllowdException("Il mandat actuel ne saurait être supprimé.");
+                    }
+                    // Marking the tracked entry Deleted issues the DELETE on SaveChanges.
+                    dbContext.Entry(entity).State = EntityState.Deleted;
+                    dbContext.SaveChanges();
+                }
+            }
+        }
+
+        public void DeleteCashflowPublicAssociation(int CashflowPublicAssociationId)
+        {
+            using (var dbContextfactory = new ApplicationDbContextFactory())
+            {
+                using (var dbContext = dbContextfactory.CreateDbContext(args))
+                {
+                    using (var transaction = dbContext.Database.BeginTransaction())
+                    {
+                        try
+                        {
+                            // The history row is written before the removal and inside the same
+                            // transaction, so a delete is never recorded without happening or
+                            // happen without being recorded. An unknown id gives a null entity and
+                            // the copy step throws.
+                            var entity = dbContext.CashflowPublicAssociations.FirstOrDefault(t => t.CashflowPublicAssociationId == CashflowPublicAssociationId);
+                            var histValue = JsonConvert.DeserializeObject<CashflowPublicAssociationHist>(JsonConvert.SerializeObject(entity));
+                            histValue.ActionDate = DateTime.Now;
+                            histValue.Action = CrudAction.Delete;
+                            dbContext.CashflowPublicAssociationHists.Add(histValue);
+                            dbContext.SaveChanges();
+                            dbContext.CashflowPublicAssociations.Remove(entity);
+                            dbContext.SaveChanges();
+                            transaction.Commit();
+                        }
+                        catch (Exception e)
+                        {
+                            throw e;
+                        }
+                    }
+                }
+            }
+        }
+
+        public decimal GetAssociationSold(int CustomerId)
+        {
+            using (var dbContextfactory = new ApplicationDbContextFactory())
+            {
+                using (var dbContext = dbContextfactory.CreateDbContext(args))
+                {
+                    // A TransferTyp of 1 counts as income and any other value as expense. For
+                    // example, entries of 100 with type 1 and 30 with type 2 give a balance of 70.
+                    // A customer with no entries gives 0.
+                    return dbContext.CashflowPublicAssociations.Where(cash => cash.CustomerId == CustomerId).Sum(c => ((int)c.TransferTyp == 1 ? c.Amount : -1 * c.Amount));
+                }
+            }
+        }
+
+        public CalanderYear GetCalanderYearById(int CalanderYearId)
+        {
+            using (var dbContextfactory = new ApplicationDbContextFactory())
+            {
+                using (var dbContext = dbContextfactory.CreateDbContext(args))
+                {
+                    return dbContext.CalanderYears.FirstOrDefault(cal => cal.CalanderYearId == CalanderYearId);
+                }
+            }
+        }
+
+        public List<CalanderYear> GetCalanderYears(int CustomerId)
+        {
+            using (var dbContextfactory = new ApplicationDbContextFactory())
+            {
+                using (var dbContext = dbContextfactory.CreateDbContext(args))
+                {
+                    // The current mandate comes first, then the others from the latest end date
+                    // down, with start date breaking ties.
+                    return dbContext.CalanderYears.Where(cal => cal.CustomerId == CustomerId).OrderByDescending(cal => cal.IsCurrent).ThenByDescending(cal => cal.EndDate).ThenByDescending(cal => cal.StartDate).ToList();
+                }
+            }
+        }
+        
+        public TransactionTyp GetTransactionTypForMembershipFees(int CustomerId)
+        {
+            using (var dbContextfactory = new ApplicationDbContextFactory())
+            {
+                using (var dbContext = dbContextfactory.CreateDbContext(args))
+                {
+                    // The system membership-fee type is looked up by flag per customer; null comes
+                    // back if the customer has none, and the first match wins if several are
+                    // flagged.
+                    return dbContext.TransactionTyps.FirstOrDefault(t => t.IsSystemMemberFees && t.CustomerId == CustomerId);
+                }
+            }
+        }
+
+        public CashflowGroup GetCashflowGroupForMembershipFees(int CustomerId)
+        {
+            using (var dbContextfactory = new ApplicationDbContextFactory())
+            {
+                using (var dbContext = dbContextfactory.CreateDbContext(args))
+                {
+                    return dbContext.CashflowGroups.FirstOrDefault(t => t.IsSystemMemberFees && t.CustomerId == CustomerId);
+                }
+            }
+        }
+
+        public decimal GetMembershipFeesSoldByCalenderYear(int CalanderYearId)
+        {
+            using (var dbContextfactory = new ApplicationDbContextFactory())
+            {
+                using (var dbContext = dbContextfactory.CreateDbContext(args))
+                {
+                    // Only entries whose cash-flow group is the system membership-fee group count
+                    // toward this balance, signed the same way as the overall balance: 1 adds,
+                    // anything else subtracts.
+                    return dbContext.CashflowPublicAssociations.Where(cash => cash.CalanderYearId == CalanderYearId).Join(dbContext.CashflowGroups, cash => cash.CashflowGroupId, fond => fond.CashflowGroupId, (cash, fond) => new { cash, fond }).Where(h => h.fond.IsSystemMemberFees).Select(h => h.cash).Sum(c => ((int)c.TransferTyp == 1 ? c.Amount : -1 * c.Amount));
+                }
+            }
+        }
+
+        public void UpdateCalanderYear(CalanderYear calanderYear)
+        {
+            // The closed check reads the stored row, not the incoming object, so a mandate already
+            // closed in the database stays locked even if the caller sends IsClose false; an
+            // unknown id makes this read return null and throw.
+            if (GetCalanderYearById(calanderYear.CalanderYearId).IsClose)
+            {
+                throw new TontinardDbActionNotAllowdException("Un mandat clôturer ne saurait être modifié.");
+            }
+            var currentCalanderYear = GetCurrentCalanderYear(calanderYear.CustomerId);
+            using (var dbContextfactory = new ApplicationDbContextFactory())
+            {
+                using (var dbContext = dbContextfactory.CreateDbContext(args))
+                {
+                    using (var transaction = dbContext.Database.BeginTransaction())
+                    {
+                        try
+                        {
+                            // When no mandate is current, currentCalanderYear is null and reading
+                            // its CalanderYearId throws, so an update needs a current mandate for
+                            // this customer to exist.
+                            if (calanderYear.IsCurrent && calanderYear.CalanderYearId != currentCalanderYear.CalanderYearId)
+                            {
+                                currentCalanderYear.IsCurrent = false;
+                                dbContext.CalanderYears.Update(currentCalanderYear);
+                                dbContext.SaveChanges();
+                            }
+                            else if (!calanderYear.IsCurrent && calanderYear.CalanderYearId == currentCalanderYear.CalanderYearId)
+                            {
+                                calanderYear.IsCurrent = true;
+                            };
+                            dbContext.CalanderYears.Update(calanderYear);
+                            dbContext.SaveChanges();
+                            transaction.Commit();
+                        }
+                        catch (Exception e)
+                        {
+                            throw e;
+                        }
+                    }
+                }
+            }
+        }
+
+        public void UpdateCashflowPublicAssociation(CashflowPublicAssociation cashflowPublicAssociation)
+        {
+            using (var dbContextfactory = new ApplicationDbContextFactory())
+            {
+                using (var dbContext = dbContextfactory.CreateDbContext(args))
+                {
+                    using (var transaction = dbContext.Database.BeginTransaction())
+                    {
+                        try
+                        {
+                            // CreationDate comes from the caller's object and is written back as
+                            // given; only ModificationDate is refreshed here.
+                            cashflowPublicAssociation.ModificationDate = DateTime.Now;
+                            dbContext.CashflowPublicAssociations.Update(cashflowPublicAssociation);
+                            dbContext.SaveChanges();
+                            // The history snapshot is taken after the update is saved, so it
+                            // records the new values with the Update action.
+                            var histValue = JsonConvert.DeserializeObject<CashflowPublicAssociationHist>(JsonConvert.SerializeObject(cashflowPublicAssociation));
+                            histValue.ActionDate = DateTime.Now;
+                            histValue.Action = CrudAction.Update;
+                            dbContext.CashflowPublicAssociationHists.Add(histValue);
+                            dbContext.SaveChanges();
+                            transaction.Commit();
+                        }
+                        catch (Exception e)
+                        {
+                            throw e;
+                        }
+                    }
+                }
+            }
+        }
+
+        public List<CashflowGroup> GetCashflowGroup(int CustomerId)
+        {
+            using (var dbContextfactory = new ApplicationDbContextFactory())
+            {
+                using (var dbContext = dbContextfactory.CreateDbContext(args))
+                {
+                    // The system membership-fee and sanction groups are left out so only
+                    // user-defined groups are listed.
+                    return dbContext.CashflowGroups.Where(fond => fond.CustomerId == CustomerId && !fond.IsSystemMemberFees && !fond.IsSystemSanctionFond).ToList();
+                }
+            }
+        }
+
+        public List<TransactionTyp> GetTransactionTyp(int CustomerId)
+        {
+            using (var dbContextfactory = new ApplicationDbContextFactory())
+            {
+                using (var dbContext = dbContextfactory.CreateDbContext(args))
+                {
+                    // The system membership-fee and sanction types are left out so only
+                    // user-defined types are listed.
+                    return dbContext.TransactionTyps.Where(tran => tran.CustomerId == CustomerId && !tran.IsSystemMemberFees && !tran.IsSystemSanction).ToList();
+                }
+            }
+        }
+
+        public CalanderYear GetCurrentCalanderYear(int CustomerId)
+        {
+            using (var dbContextfactory = new ApplicationDbContextFactory())
+            {
+                using (var dbContext = dbContextfactory.CreateDbContext(args))
+                {
+                    // Returns null when the customer has no current mandate; callers that read its
+                    // members must handle that.
+                    return dbContext.CalanderYears.FirstOrDefault(cal => cal.CustomerId == CustomerId && cal.IsCurrent);
+                }
+            }
+        }
+    }
+}

@@ -1,4 +1,4 @@
-namespace TontinardApp {
+namespace TontinardApp.Properties {
     using System;
     
     
@@ -446,7 +446,7 @@ namespace TontinardApp {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to .
+        ///   Looks up a localized string similar to Remboursement du prêt: {0}.
         /// </summary>
         public static string F_PAY_OBLIGATION_REASON {
             get {
@@ -455,7 +455,7 @@ namespace TontinardApp {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to .
+        ///   Looks up a localized string similar to Paiement de la sanction: {0}.
         /// </summary>
         public static string F_PAY_SANCTION {
             get {

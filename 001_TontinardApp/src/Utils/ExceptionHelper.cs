@@ -13,7 +13,7 @@ namespace TontinardApp.Utils
             return ex;
         }
 
-        public static bool IsUniqueConstraintViolation(Exception ex)
+        public static bool IsUniqueConstraintViolation(this Exception ex)
         {
             var sqliteEx = GetInnermostException(ex) as SqliteException;
 

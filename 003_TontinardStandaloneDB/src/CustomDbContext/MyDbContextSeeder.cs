@@ -100,15 +100,15 @@ namespace TontinardStandaloneDB.CustomDbContext
                     {
                         context.TransferTypes.Add(new TransferType
                         {
-                            TransferTypeId = TransferTyp.CASH,
-                            Description = TransferTyp.CASH.AsString(EnumFormat.Description)
+                            TransferTypeId = TransferTyp.I,
+                            Description = TransferTyp.I.AsString(EnumFormat.Description)
                         });
                         context.SaveChanges();
 
                         context.TransferTypes.Add(new TransferType
                         {
-                            TransferTypeId = TransferTyp.BANK,
-                            Description = TransferTyp.BANK.AsString(EnumFormat.Description)
+                            TransferTypeId = TransferTyp.O,
+                            Description = TransferTyp.O.AsString(EnumFormat.Description)
                         });
                         context.SaveChanges();
                     }

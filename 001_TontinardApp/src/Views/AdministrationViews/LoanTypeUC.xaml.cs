@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using TontinardApp.ModelViews;
+using TontinardApp.Properties;
 using TontinardApp.TontinardFiedValidationRule;
 using TontinardApp.TontinardMessageBox;
 using TontinardDtos;
@@ -170,7 +171,7 @@ namespace TontinardApp.Views.AdministrationViews
                     ShortDescription = tbxDescription.Text,
                     InterestRateInPercent = decimal.Parse(tbxInterestRateInPercent.Text),
                     RepaymentPeriodValue = int.Parse(tbxRepaymentPeriodValue.Text),
-                    PeriodType = (PeriodType)CbxPeriodType.SelectedItem,
+                    PeriodTypeId = ((PeriodType)CbxPeriodType.SelectedItem).PeriodTypeId,
                     IsActiv = true,
                     CustomerId = _CustomerId
                 });

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using TontinardApp.ModelViews;
+using TontinardApp.Properties;
 using TontinardDtos;
 
 using TontinardStandaloneDB.Repo.Interface;

@@ -97,7 +97,7 @@ namespace TontinardApp.Views.CashlowViews
                 {
                     Amount = decimal.Parse(TbxAmount.Text),
                     Comment = TbxComment.Text,
-                    CashFlowDate = DprCashflowDate.DisplayDate,
+                    CashFlowDate = DprCashflowDate.SelectedDate ?? DateTime.Now,
                     CreationDate = DateTime.Now,
                     ModificationDate = DateTime.Now,
                     CreatedBy = MyProperties.Instance.ActivUserFullName,
@@ -106,7 +106,7 @@ namespace TontinardApp.Views.CashlowViews
                     CashflowGroupId = loan.CashflowGroupId,
                     LoanId = loan.LoanId,
                     UserId = loan.UserId,
-                    TransferTyp = TransferTyp.OutTransferTyp,
+                    TransferTyp = TransferTyp.I,
                     TransationReason = string.Format(Properties.Resource1.F_PAY_OBLIGATION_REASON, loan.Reason)
                 });
                 // Setting DialogResult closes the dialog and makes ShowDialog return true, which

@@ -96,7 +96,7 @@ namespace TontinardApp.Views.CashlowViews
                 {
                     Amount = decimal.Parse(TbxAmount.Text),
                     Comment = TbxComment.Text,
-                    CashFlowDate = DprCashflowDate.DisplayDate,
+                    CashFlowDate = DprCashflowDate.SelectedDate ?? DateTime.Now,
                     CreationDate = DateTime.Now,
                     ModificationDate = DateTime.Now,
                     CreatedBy = MyProperties.Instance.ActivUserFullName,
@@ -105,7 +105,7 @@ namespace TontinardApp.Views.CashlowViews
                     CashflowGroupId = _cashflowRepository.GetSanctionPaymentCashflowGroup(_CustomerId),
                     SanctionId = sanction.SanctionId,
                     UserId = sanction.UserId,
-                    TransferTyp = TransferTyp.OutTransferTyp,
+                    TransferTyp = TransferTyp.I,
                     TransationReason = string.Format(Properties.Resource1.F_PAY_SANCTION, sanction.Reason),
                     TontineId = sanction.TontineId
                 });

@@ -120,7 +120,7 @@ namespace TontinardApp.Views.CashlowViews
                     CustomerId = _CustomerId,
                     ForMembers = true,
                     FormTitle = Properties.Resource1.APPLY_SANCTION,
-                    RequestTransferTyp = TransferTyp.InTransferTyp,
+                    RequestTransferTyp = TransferTyp.I,
                     IsLoan = false,
                     IsSanction = true,
                     IsPayInOut = false

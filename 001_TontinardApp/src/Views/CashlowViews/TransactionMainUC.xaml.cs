@@ -1,3 +1,4 @@
+using TontinardApp.Properties;
 using TontinardApp.TontinardMessageBox;
 using TontinardApp.Utils;
 using TontinardApp.Views.AdministrationViews;
@@ -117,10 +118,10 @@ namespace TontinardApp.Views.CashlowViews
                 {
                     _lstCashflowCustomData.Add(cashflow);
                 }
-                // The balance is derived from the full history: PayIn adds, every other transfer
+                // The balance is derived from the full history: I (in) adds, every other transfer
                 // type subtracts. For example, deposits of 100 and 50 and a withdrawal of 30 give
                 // "120 " plus the currency.
-                CurrentGroupSoldAmount = _lstCashflowCustomData.Sum(c => c.TransferTyp == TransferTyp.PayIn ? c.Amount : (-1)*c.Amount).ToString() + " " + MyProperties.Instance.Currency;
+                CurrentGroupSoldAmount = _lstCashflowCustomData.Sum(c => c.TransferTyp == TransferTyp.I ? c.Amount : (-1)*c.Amount).ToString() + " " + MyProperties.Instance.Currency;
 
             }
             catch (Exception ex)
@@ -339,7 +340,7 @@ namespace TontinardApp.Views.CashlowViews
                 CustomerId = _CustomerId,
                 ForMembers = false,
                 FormTitle = Resource1.PAYIN_STANDART,
-                RequestTransferTyp = TransferTyp.PayIn,
+                RequestTransferTyp = TransferTyp.I,
                 IsLoan = false,
                 IsSanction = false,
                 IsPayInOut = true
@@ -354,7 +355,7 @@ namespace TontinardApp.Views.CashlowViews
                 CustomerId = _CustomerId,
                 ForMembers = true,
                 FormTitle = Resource1.PAYIN_MEMBERS,
-                RequestTransferTyp = TransferTyp.PayIn,
+                RequestTransferTyp = TransferTyp.I,
                 IsLoan = false,
                 IsSanction = false,
                 IsPayInOut = true
@@ -369,7 +370,7 @@ namespace TontinardApp.Views.CashlowViews
                 CustomerId = _CustomerId,
                 ForMembers = false,
                 FormTitle = Resource1.PAYOUT_STANDART,
-                RequestTransferTyp = TransferTyp.PayOut,
+                RequestTransferTyp = TransferTyp.O,
                 IsLoan = false,
                 IsSanction = false,
                 IsPayInOut = true
@@ -384,7 +385,7 @@ namespace TontinardApp.Views.CashlowViews
                 CustomerId = _CustomerId,
                 ForMembers = true,
                 FormTitle = Resource1.PAYOUT_MEMBERS,
-                RequestTransferTyp = TransferTyp.PayOut,
+                RequestTransferTyp = TransferTyp.O,
                 IsLoan = false,
                 IsSanction = false,
                 IsPayInOut = true
@@ -448,7 +449,7 @@ namespace TontinardApp.Views.CashlowViews
                 CustomerId = _CustomerId,
                 ForMembers = true,
                 FormTitle = Resource1.PAYOUT_MEMBERS,
-                RequestTransferTyp = TransferTyp.PayOut,
+                RequestTransferTyp = TransferTyp.O,
                 IsLoan = false,
                 IsSanction = true,
                 IsPayInOut = false

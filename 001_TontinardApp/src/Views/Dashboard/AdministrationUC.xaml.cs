@@ -115,8 +115,7 @@ namespace TontinardApp.Views.Dashboard
         #endregion
 
         /// <summary>
-        /// Not wired to any button in this control's markup, so it runs only if an event is
-        /// attached to it elsewhere.
+        /// Opens the funds page of the group.
         /// </summary>
         private void BtnManageFonds_Click(object sender, RoutedEventArgs e)
         {
@@ -134,7 +133,7 @@ namespace TontinardApp.Views.Dashboard
         }
 
         /// <summary>
-        /// Not wired in this control's markup either.
+        /// Opens the transaction types page of the group.
         /// </summary>
         private void BtnTransactionTyp_Click(object sender, RoutedEventArgs e)
         {

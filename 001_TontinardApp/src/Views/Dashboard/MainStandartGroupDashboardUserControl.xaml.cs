@@ -9,7 +9,6 @@ using System.Windows.Documents;
 using TontinardApp.TontinardMessageBox;
 using TontinardApp.Utils;
 using TontinardApp.Views.CustomerViews;
-using TontinardApp.Views.FinScheduleViews;
 using TontinardDtos;
 using TontinardStandaloneDB.Repo.Interface;
 
@@ -117,8 +116,8 @@ namespace TontinardApp.Views.Dashboard
                 // The role is looked up per group, so IsAdmin and IsSuperAdmin are overwritten on
                 // each open; at most one of the two ends up true.
                 UserRole customerRole = _administrationRepository.GetUserRole(selectedCustomer.CustomerId, MyProperties.Instance.ActivUserId);
-                MyProperties.Instance.IsAdmin = customerRole == UserRole.Admin ? true : false;
-                MyProperties.Instance.IsSuperAdmin = customerRole == UserRole.SuperAdmin ? true : false;
+                MyProperties.Instance.IsAdmin = customerRole == UserRole.GROUPADMIN ? true : false;
+                MyProperties.Instance.IsSuperAdmin = customerRole == UserRole.SUPERADMIN ? true : false;
 
                 MainWindow mainWindow = (MainWindow)Window.GetWindow(this);
                 mainWindow.CurrentPageMainTitle = selectedCustomer.CustomerName;

@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using TontinardApp.Properties;
 using TontinardApp.TontinardMessageBox;
 using TontinardDtos;
 using TontinardStandaloneDB.Repo.Interface;

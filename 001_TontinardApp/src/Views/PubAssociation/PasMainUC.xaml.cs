@@ -12,7 +12,7 @@ using Microsoft.EntityFrameworkCore.Query;
 using TontinardApp.Views.Charts;
 using TontinardApp.Views.Reports;
 using TontinardDtos;
-using TontinardStandaloneDB.Repo.Implement;
+using TontinardStandaloneDB.Repo.Impl;
 using TontinardStandaloneDB.Repo.Interface;
 
 namespace TontinardApp.Views.PubAssociation

@@ -90,7 +90,7 @@ namespace TontinardApp.Views.Reports
                 rdlcCustomerReportviewer.LocalReport.DataSources.Add(dataSource2);
 
                 // Only active loans of this customer appear in the report.
-                var loanToReport = _cashflowRepository.GetLoan(memberId: _CustomerId, isActif: true);
+                var loanToReport = _cashflowRepository.GetLoan(CustomerId: _CustomerId, IsActiv: true);
                 var dataSource3 = new ReportDataSource
                 {
                     Name = "LoanViewDS",
@@ -98,7 +98,7 @@ namespace TontinardApp.Views.Reports
                 };
                 rdlcCustomerReportviewer.LocalReport.DataSources.Add(dataSource3);
 
-                var sanctions = _cashflowRepository.GetSanction(memberId: _CustomerId);
+                var sanctions = _cashflowRepository.GetSanction(CustomerId: _CustomerId);
                 var dataSource4 = new ReportDataSource
                 {
                     Name = "SanctionViewDS",

@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using TontinardApp.Properties;
 using TontinardApp.TontinardMessageBox;
 using TontinardApp.Utils;
 using TontinardDtos;

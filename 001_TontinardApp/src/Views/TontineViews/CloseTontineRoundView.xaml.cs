@@ -25,8 +25,8 @@ namespace TontinardApp.Views.TontineViews
         private readonly TontineRound _tontineRound;
         private Tontine _tontine;
         /// <summary>
-        /// Fixed at construction; chooses whether the interest field is shown and validated, and
-        /// whether the payout is a STANDARD or CREDIT cashflow.
+        /// Fixed at construction; chooses whether the interest field is shown, validated and
+        /// saved, and whether the payout is a BENEFICAIRE or VENTE_TONTINE cashflow.
         /// </summary>
         private readonly bool IsTontineClassic;
 
@@ -296,7 +296,7 @@ namespace TontinardApp.Views.TontineViews
                 }
 
                 // Parsing here relies on ValidateData having already accepted the text.
-                TontineCashflowType cashflowType = IsTontineClassic ? TontineCashflowType.STANDARD : TontineCashflowType.CREDIT;
+                TontineCashflowType cashflowType = IsTontineClassic ? TontineCashflowType.BENEFICAIRE : TontineCashflowType.VENTE_TONTINE;
                 TontineRoundCashflow tontineRoundCashFlow = new TontineRoundCashflow
                 {
                     Amount = decimal.Parse(tbxAmount.Text),
@@ -304,11 +304,26 @@ namespace TontinardApp.Views.TontineViews
                     TontineCashflowType = cashflowType,
                     TontineRoundId = _TontineRoundId,
                     TransationReason = cashflowType.AsString(EnumFormat.Description),
-                    TransferTyp = TransferTyp.AUXGUICHET,
+                    TransferTyp = TransferTyp.O,
                     UserId = (int)CbxUsers.SelectedValue,
                 };
 
                 _tontineRepository.CreateTontineRoundCashflow(tontineRoundCashFlow);
+
+                // The buyer of a non-classic tontine pays the interest in, as the same member.
+                if (!IsTontineClassic)
+                {
+                    _tontineRepository.CreateTontineRoundCashflow(new TontineRoundCashflow
+                    {
+                        Amount = decimal.Parse(tbxAmountOfInterest.Text),
+                        CreationDate = DateTime.Now,
+                        TontineCashflowType = TontineCashflowType.INTERET_VENTE,
+                        TontineRoundId = _TontineRoundId,
+                        TransationReason = TontineCashflowType.INTERET_VENTE.AsString(EnumFormat.Description),
+                        TransferTyp = TransferTyp.I,
+                        UserId = tontineRoundCashFlow.UserId,
+                    });
+                }
 
                 // Cleared after a successful save so the next payout can be entered in the same
                 // session.

@@ -2,6 +2,7 @@ using log4net;
 using System;
 using System.ComponentModel;
 using System.Windows;
+using TontinardApp.Properties;
 using TontinardApp.TontinardFiedValidationRule;
 using TontinardApp.Utils;
 using TontinardDtos;
@@ -111,7 +112,7 @@ namespace TontinardApp.Views.TontineViews
                     OwnerName = MyProperties.Instance.ActivUserFullName,
                     SanctionByFailureAmount = decimal.Parse(TbxSanctionAmount!.Text),
                     SanctionByFailurePercent = decimal.Parse(TbxSanctionPercentage!.Text),
-                    StartDate = DprStartDate!.DisplayDate,
+                    StartDate = DprStartDate!.SelectedDate ?? DateTime.Now,
                     TontineName = TbxTontineName!.Text,
                     TontineTypeId = (int)CbxTontineType!.SelectedValue,
                     Terminated = false,

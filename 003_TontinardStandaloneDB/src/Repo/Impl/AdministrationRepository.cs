@@ -62,7 +62,7 @@ namespace TontinardStandaloneDB.Repo.Impl
                     IsSystem = true,
                     IsSystemSanction = true,
                     Description = "Paiement des sanctions",
-                    TransferTypeId = TransferTyp.Erhalt
+                    TransferTypeId = TransferTyp.I
                 });
                 db.SaveChanges();
 
@@ -75,7 +75,7 @@ namespace TontinardStandaloneDB.Repo.Impl
                     IsSystem = true,
                     IsSystemSanction = false,
                     Description = "Versement standard",
-                    TransferTypeId = TransferTyp.Erhalt
+                    TransferTypeId = TransferTyp.I
                 });
                 db.SaveChanges();
 
@@ -90,7 +90,7 @@ namespace TontinardStandaloneDB.Repo.Impl
                         IsSystemSanction = false,
                         IsSystemMemberFees = true,
                         Description = "Versement pour le paiement des frais de membres",
-                        TransferTypeId = TransferTyp.Erhalt
+                        TransferTypeId = TransferTyp.I
                     });
                     db.SaveChanges();
 
@@ -118,7 +118,7 @@ namespace TontinardStandaloneDB.Repo.Impl
                     IsActiv = true,
                     IsSystem = true,
                     Description = "Retrait standard",
-                    TransferTypeId = TransferTyp.Abgang
+                    TransferTypeId = TransferTyp.O
                 });
                 db.SaveChanges();
 
@@ -283,6 +283,16 @@ namespace TontinardStandaloneDB.Repo.Impl
             return db.ContractPacks.Where(entry => entry.ContractPackId > 0).ToList();
         }
 
+        public ContractPack GetContractPackByCustomer(int CustomerId)
+        {
+            using var factory = new ApplicationDbContextFactory();
+            using var db = factory.CreateDbContext(args);
+            return (from cust in db.Customers
+                    join pack in db.ContractPacks on cust.ContractPackId equals pack.ContractPackId
+                    where cust.CustomerId == CustomerId
+                    select pack).FirstOrDefault();
+        }
+
         public List<Frequency> GetFrequencies()
         {
             using var factory = new ApplicationDbContextFactory();
@@ -330,7 +340,7 @@ namespace TontinardStandaloneDB.Repo.Impl
         {
             using var factory = new ApplicationDbContextFactory();
             using var db = factory.CreateDbContext(args);
-            return db.CustomerTyps.FirstOrDefault(t => t.CustomerTypId == inCustomerId);
+            return db.CustomerTyps.FirstOrDefault(t => db.Customers.Any(c => c.CustomerId == inCustomerId && c.CustomerTypId == t.CustomerTypId));
         }
 
         public List<CustomerTyp> GetCustomerTyps()
@@ -520,7 +530,7 @@ namespace TontinardStandaloneDB.Repo.Impl
 
             using var factory = new ApplicationDbContextFactory();
             using var db = factory.CreateDbContext(args);
-            return db.CustomerUserMappings.Where(entry => entry.CustomerId == customerId && entry.UserId == userId && entry.IsAdmin == true).Any() ? UserRole.ADMIN : UserRole.USER;
+            return db.CustomerUserMappings.Where(entry => entry.CustomerId == customerId && entry.UserId == userId && entry.IsAdmin == true).Any() ? UserRole.GROUPADMIN : UserRole.NONE;
         }
 
         public UserRole GetAdminOrSuperAdminForAnyGroup(int userId)
@@ -530,7 +540,7 @@ namespace TontinardStandaloneDB.Repo.Impl
 
             using var factory = new ApplicationDbContextFactory();
             using var db = factory.CreateDbContext(args);
-            return db.CustomerUserMappings.Where(entry => entry.UserId == userId && entry.IsAdmin == true).Any() ? UserRole.ADMIN : UserRole.USER;
+            return db.CustomerUserMappings.Where(entry => entry.UserId == userId && entry.IsAdmin == true).Any() ? UserRole.GROUPADMIN : UserRole.NONE;
         }
 
         public void SetUserRole(CustomerUserMapping customerUserMapping)

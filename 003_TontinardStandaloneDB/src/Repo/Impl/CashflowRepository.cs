@@ -137,7 +137,7 @@ namespace TontinardStandaloneDB.Repo.Impl {
                         // to that loan and then the loan itself. Each step is saved in turn, so
                         // the loan row is gone before its own cashflow is removed. Deleting an In
                         // cashflow removes only that row.
-                        if(Cashflow.TransferTyp == TransferTyp.Out)
+                        if(Cashflow.TransferTyp == TransferTyp.O)
                         {
                             Loan loan = ctx.Loans.FirstOrDefault(entry => entry.CashflowId == CashflowId);
                             if(loan != null && loan.LoanId > 0)
@@ -172,7 +172,7 @@ namespace TontinardStandaloneDB.Repo.Impl {
             {
                 // A loan that already has any In repayment cannot be deleted. The check uses its
                 // own context, outside the delete transaction that follows.
-                if (ctx.Cashflows.Any(entry => entry.LoanId == LoanId && entry.TransferTyp == TransferTyp.In))
+                if (ctx.Cashflows.Any(entry => entry.LoanId == LoanId && entry.TransferTyp == TransferTyp.I))
                 {
                     throw new TontinardDbActionNotAllowdException("La suppression d'un prêt en cours de payement n'est pas autorisée");
                 }
@@ -213,7 +213,7 @@ namespace TontinardStandaloneDB.Repo.Impl {
             {
                 // A sanction with any In payment cannot be deleted. The lookup below also only
                 // matches sanctions that have AmountRefunded of zero or less.
-                if (ctx.Cashflows.Any(entry => entry.SanctionId == SanctionId && entry.TransferTyp == TransferTyp.In))
+                if (ctx.Cashflows.Any(entry => entry.SanctionId == SanctionId && entry.TransferTyp == TransferTyp.I))
                 {
                     throw new TontinardDbActionNotAllowdException("La suppression d'une sanction en cours de payement n'est pas autorisée");
                 }
@@ -237,6 +237,41 @@ namespace TontinardStandaloneDB.Repo.Impl {
             }
         }
 
+        public List<SanctionView> GetSanction(int CustomerId)
+        {
+            using (ApplicationDbContextFactory factory = new ApplicationDbContextFactory())
+            using (TontinardSQLiteDBContext ctx = factory.CreateDbContext(args))
+            {
+                // Active sanctions not yet fully paid, with what is still owed.
+                return (from sanc in ctx.Sanctions
+                        join user in ctx.Users on sanc.UserId equals user.UserId
+                        join cust in ctx.Customers on sanc.CustomerId equals cust.CustomerId
+                        join cur in ctx.Currencies on cust.CurrencyId equals cur.CurrencyId
+                        where sanc.CustomerId == CustomerId && sanc.IsActiv && !sanc.IsPaymentCompleted
+                        select new SanctionView
+                        {
+                            SanctionId = sanc.SanctionId,
+                            CustomerId = sanc.CustomerId,
+                            UserId = sanc.UserId,
+                            CalanderYearId = sanc.CalanderYearId,
+                            SanctionDate = sanc.SanctionDate,
+                            PaymentDeadline = sanc.PaymentDeadline,
+                            ModificationDate = sanc.ModificationDate,
+                            CreationDate = sanc.CreationDate,
+                            IsPaymentCompleted = sanc.IsPaymentCompleted,
+                            IsActiv = sanc.IsActiv,
+                            LoanId = sanc.LoanId,
+                            TontineId = sanc.TontineId,
+                            AmountRefunded = sanc.AmountRefunded,
+                            Reason = sanc.Reason,
+                            Amount = sanc.Amount,
+                            RestAmount = sanc.Amount - sanc.AmountRefunded,
+                            Currency = cur.Description,
+                            UserFullName = user.Lastname + " " + user.Firstname
+                        }).ToList();
+            }
+        }
+
         public void PayLoan(Cashflow cashflow)
         {
             int calanderYearId = GetCurrentCalanderYearId(cashflow.CustomerId);
@@ -254,7 +289,7 @@ namespace TontinardStandaloneDB.Repo.Impl {
                         {
                             // Only In cashflows count as repayments. The Out cashflow that paid
                             // out the loan is excluded.
-                            decimal paidLoanAmount = ctx.Cashflows.Where(cash => cash.CustomerId == cashflow.CustomerId && cash.LoanId == loan.LoanId && cash.TransferTyp == TransferTyp.In).Sum(c => c.Amount);
+                            decimal paidLoanAmount = ctx.Cashflows.Where(cash => cash.CustomerId == cashflow.CustomerId && cash.LoanId == loan.LoanId && cash.TransferTyp == TransferTyp.I).Sum(c => c.Amount);
 
                             // An overpayment is refused. The sum of earlier In cashflows plus this
                             // amount may be at most RepaymentAmount. For example, with 1000 due
@@ -269,7 +304,7 @@ namespace TontinardStandaloneDB.Repo.Impl {
                                
                                 cashflow.CreationDate = DateTime.Now;
                                 cashflow.ModificationDate = DateTime.Now;
-                                cashflow.TransferTyp = TransferTyp.In;
+                                cashflow.TransferTyp = TransferTyp.I;
                                 ctx.Cashflows.Add(cashflow);
                                 ctx.SaveChanges();
 
@@ -394,6 +429,96 @@ namespace TontinardStandaloneDB.Repo.Impl {
                 ctx.SaveChanges();
             }
         }
+
+        public List<LoanView> GetLoan(int CustomerId, bool IsActiv)
+        {
+            using (ApplicationDbContextFactory factory = new ApplicationDbContextFactory())
+            using (TontinardSQLiteDBContext ctx = factory.CreateDbContext(args))
+            {
+                // IsActiv gives the loans still being repaid, otherwise the repaid ones. RestAmount
+                // deducts the In repayments as PayLoan counts them, and the fund is the one of
+                // the payout cashflow.
+                return (from loan in ctx.Loans
+                        join payout in ctx.Cashflows on loan.CashflowId equals payout.CashflowId
+                        join user in ctx.Users on loan.UserId equals user.UserId
+                        join cust in ctx.Customers on loan.CustomerId equals cust.CustomerId
+                        join cur in ctx.Currencies on cust.CurrencyId equals cur.CurrencyId
+                        where loan.CustomerId == CustomerId && loan.RepaymentComplete != IsActiv
+                        select new LoanView
+                        {
+                            LoanId = loan.LoanId,
+                            CashflowId = loan.CashflowId,
+                            CalanderYearId = loan.CalanderYearId,
+                            Amount = loan.Amount,
+                            RepaymentAmount = loan.RepaymentAmount,
+                            Reason = loan.Reason,
+                            UserId = loan.UserId,
+                            CustomerId = loan.CustomerId,
+                            RepaymentComplete = loan.RepaymentComplete,
+                            RepaymentDeadline = loan.RepaymentDeadline,
+                            CreationDate = loan.CreationDate,
+                            ModificationDate = loan.ModificationDate,
+                            ModifiedBy = loan.ModifiedBy,
+                            CreatedBy = loan.CreatedBy,
+                            RestAmount = loan.RepaymentAmount - ctx.Cashflows.Where(cash => cash.CustomerId == loan.CustomerId && cash.LoanId == loan.LoanId && cash.TransferTyp == TransferTyp.I).Sum(c => c.Amount),
+                            UserFullName = user.Lastname + " " + user.Firstname,
+                            Currency = cur.Description,
+                            CashflowGroupId = payout.CashflowGroupId
+                        }).ToList();
+            }
+        }
+
+        public List<CashflowCustomData> GetCashflow(int CustId)
+        {
+            using (ApplicationDbContextFactory factory = new ApplicationDbContextFactory())
+            using (TontinardSQLiteDBContext ctx = factory.CreateDbContext(args))
+            {
+                // Every cashflow of the customer, newest first. A cashflow without member gets an
+                // empty name.
+                return (from cash in ctx.Cashflows
+                        join fond in ctx.CashflowGroups on cash.CashflowGroupId equals fond.CashflowGroupId
+                        join transfer in ctx.TransferTypes on cash.TransferTyp equals transfer.TransferTypeId
+                        join cust in ctx.Customers on cash.CustomerId equals cust.CustomerId
+                        join cur in ctx.Currencies on cust.CurrencyId equals cur.CurrencyId
+                        join user in ctx.Users on cash.UserId equals (int?)user.UserId into users
+                        from user in users.DefaultIfEmpty()
+                        where cash.CustomerId == CustId
+                        orderby cash.CashFlowDate descending
+                        select new CashflowCustomData
+                        {
+                            CashflowId = cash.CashflowId,
+                            Amount = cash.Amount,
+                            CustomerId = cash.CustomerId,
+                            CalanderYearId = cash.CalanderYearId,
+                            CashflowGroupId = cash.CashflowGroupId,
+                            UserId = cash.UserId,
+                            TransferTyp = cash.TransferTyp,
+                            TransationReason = cash.TransationReason,
+                            Comment = cash.Comment ?? "",
+                            LoanId = cash.LoanId,
+                            SanctionId = cash.SanctionId,
+                            TontineId = cash.TontineId,
+                            CashFlowDate = cash.CashFlowDate,
+                            CreationDate = cash.CreationDate,
+                            ModificationDate = cash.ModificationDate,
+                            ModifiedBy = cash.ModifiedBy,
+                            CreatedBy = cash.CreatedBy,
+                            UserFullName = user == null ? "" : user.Lastname + " " + user.Firstname,
+                            TransferTypeName = transfer.Description,
+                            CashflowGroupName = fond.Name,
+                            Currency = cur.Description
+                        }).ToList();
+            }
+        }
+
+        public List<CashflowCustomData> GetCashflowCustomDatasByPattern(int CustId, string strfilter)
+        {
+            // The text is looked for, ignoring case, in the columns the history shows; an empty
+            // text keeps every row.
+            string pattern = (strfilter ?? "").ToLower();
+            return GetCashflow(CustId).Where(c => new[] { c.DisplayAmount, c.CashFlowDate.ToString(), c.TransationReason, c.TransferTypeName, c.UserFullName, c.Comment, c.CashflowGroupName }
+                .Any(text => (text ?? "").ToLower().Contains(pattern))).ToList();
+        }
         public decimal GetLoanEarningAmount(int CustId)
         {
             var currentCalanderYearId = GetCurrentCalanderYearId(CustId);
@@ -441,6 +566,60 @@ namespace TontinardStandaloneDB.Repo.Impl {
                 }
             }
             return result;
+        }
+
+        /// <summary>
+        /// One earning per loan fully repaid in the current year, as GetLoanEarningAmount counts
+        /// them, with the fund and date of its payout cashflow. FondTotalAmount is the members'
+        /// signed total in that fund before the payout, the sum of what GetUserFondSoldByDate gives.
+        /// </summary>
+        private List<LoanEarning> GetLoanEarning(int CustId)
+        {
+            var currentCalanderYearId = GetCurrentCalanderYearId(CustId);
+            using (ApplicationDbContextFactory factory = new ApplicationDbContextFactory())
+            using (TontinardSQLiteDBContext ctx = factory.CreateDbContext(args))
+            {
+                return (from loan in ctx.Loans
+                        join payout in ctx.Cashflows on loan.CashflowId equals payout.CashflowId
+                        where loan.CustomerId == CustId && loan.CalanderYearId == currentCalanderYearId && loan.RepaymentComplete == true
+                        select new LoanEarning
+                        {
+                            LoanCashflowId = payout.CashflowId,
+                            CashflowGroupId = payout.CashflowGroupId,
+                            CashflowDate = payout.CashFlowDate,
+                            EarningAmount = loan.RepaymentAmount - loan.Amount,
+                            FondTotalAmount = ctx.Cashflows.Where(cash => cash.CashflowGroupId == payout.CashflowGroupId && cash.UserId != null && cash.CashFlowDate < payout.CashFlowDate)
+                                .Sum(cash => cash.TransferTyp == TransferTyp.I ? cash.Amount : -1 * cash.Amount)
+                        }).ToList();
+            }
+        }
+
+        /// <summary>
+        /// Each member's signed total in the fund before the given date; EarningAmount carries
+        /// that balance.
+        /// </summary>
+        private List<CalanderYearReportDataView> GetUserFondSoldByDate(int CustId, int CashflowGroupId, DateTime CashflowDate)
+        {
+            using (ApplicationDbContextFactory factory = new ApplicationDbContextFactory())
+            using (TontinardSQLiteDBContext ctx = factory.CreateDbContext(args))
+            {
+                return (from cash in ctx.Cashflows
+                        join user in ctx.Users on cash.UserId equals (int?)user.UserId
+                        join fond in ctx.CashflowGroups on cash.CashflowGroupId equals fond.CashflowGroupId
+                        join cust in ctx.Customers on cash.CustomerId equals cust.CustomerId
+                        join cur in ctx.Currencies on cust.CurrencyId equals cur.CurrencyId
+                        where cash.CustomerId == CustId && cash.CashflowGroupId == CashflowGroupId && cash.CashFlowDate < CashflowDate
+                        group cash by new { user.UserId, user.Lastname, user.Firstname, fond.Name, cur.Description } into userCash
+                        select new CalanderYearReportDataView
+                        {
+                            UserId = userCash.Key.UserId,
+                            UserFullName = userCash.Key.Lastname + " " + userCash.Key.Firstname,
+                            CashflowGroupId = CashflowGroupId,
+                            CashflowGroupName = userCash.Key.Name,
+                            Currency = userCash.Key.Description,
+                            EarningAmount = userCash.Sum(cash => cash.TransferTyp == TransferTyp.I ? cash.Amount : -1 * cash.Amount)
+                        }).ToList();
+            }
         }
 
         public void PerformCalanderYearEnReport(int CustId, int CalanderYearId, string modifiedBy, List<EndReportData> endReportData)
@@ -507,7 +686,7 @@ namespace TontinardStandaloneDB.Repo.Impl {
                                 ModificationDate = DateTime.Now,
                                 ModifiedBy = modifiedBy,
                                 TransationReason = "Retrait dû au rapport annuel",
-                                TransferTyp = TransferTyp.Out
+                                TransferTyp = TransferTyp.O
                             };
 
                             //Versement du gain  
@@ -524,7 +703,7 @@ namespace TontinardStandaloneDB.Repo.Impl {
                                 ModificationDate = DateTime.Now,
                                 ModifiedBy = modifiedBy,
                                 TransationReason = "Versement du gain annuel sur les prêts",
-                                TransferTyp = TransferTyp.In,
+                                TransferTyp = TransferTyp.I,
                                 UserId = loan.UserId
                             };
 
@@ -597,6 +776,74 @@ namespace TontinardStandaloneDB.Repo.Impl {
            using(TontinardSQLiteDBContext ctx = factory.CreateDbContext(args))
             {
                 return ctx.CalanderYears.FirstOrDefault(cal => cal.CustomerId == CustomerId && cal.IsCurrent);
+            }
+        }
+
+        public List<CashflowReportByFondView> GetCashflowReportByFondView(int CustomerId)
+        {
+            using (ApplicationDbContextFactory factory = new ApplicationDbContextFactory())
+            using (TontinardSQLiteDBContext ctx = factory.CreateDbContext(args))
+            {
+                // Signed total of all years per fund: TransferTyp I adds, O subtracts.
+                return (from cash in ctx.Cashflows
+                        join fond in ctx.CashflowGroups on cash.CashflowGroupId equals fond.CashflowGroupId
+                        join cust in ctx.Customers on cash.CustomerId equals cust.CustomerId
+                        join cur in ctx.Currencies on cust.CurrencyId equals cur.CurrencyId
+                        where cash.CustomerId == CustomerId
+                        group cash by new { fond.CashflowGroupId, fond.Name, cur.Description } into fondCash
+                        select new CashflowReportByFondView
+                        {
+                            Name = fondCash.Key.Name,
+                            Currency = fondCash.Key.Description,
+                            TotalAmount = fondCash.Sum(cash => cash.TransferTyp == TransferTyp.I ? cash.Amount : -1 * cash.Amount)
+                        }).ToList();
+            }
+        }
+
+        public List<LastMonthsReportView> GetLastMonthsReportView(int CustomerId, int max = 12)
+        {
+            using (ApplicationDbContextFactory factory = new ApplicationDbContextFactory())
+            using (TontinardSQLiteDBContext ctx = factory.CreateDbContext(args))
+            {
+                // Signed total per month of the last max months with cashflows, oldest first.
+                return (from cash in ctx.Cashflows
+                        join cust in ctx.Customers on cash.CustomerId equals cust.CustomerId
+                        join cur in ctx.Currencies on cust.CurrencyId equals cur.CurrencyId
+                        where cash.CustomerId == CustomerId
+                        group cash by new { cash.CashFlowDate.Year, cash.CashFlowDate.Month, cur.Description } into monthCash
+                        orderby monthCash.Key.Year descending, monthCash.Key.Month descending
+                        select new LastMonthsReportView
+                        {
+                            Year = monthCash.Key.Year,
+                            Month = monthCash.Key.Month,
+                            Currency = monthCash.Key.Description,
+                            TotalAmount = monthCash.Sum(cash => cash.TransferTyp == TransferTyp.I ? cash.Amount : -1 * cash.Amount)
+                        }).Take(max).ToList().OrderBy(m => m.Year).ThenBy(m => m.Month).ToList();
+            }
+        }
+
+        public List<MemberCashflowByFondView> GetMemberCashflowByFondView(int CustomerId, int UserId)
+        {
+            using (ApplicationDbContextFactory factory = new ApplicationDbContextFactory())
+            using (TontinardSQLiteDBContext ctx = factory.CreateDbContext(args))
+            {
+                // The member's signed total per fund, all years.
+                return (from cash in ctx.Cashflows
+                        join user in ctx.Users on cash.UserId equals (int?)user.UserId
+                        join fond in ctx.CashflowGroups on cash.CashflowGroupId equals fond.CashflowGroupId
+                        join cust in ctx.Customers on cash.CustomerId equals cust.CustomerId
+                        join cur in ctx.Currencies on cust.CurrencyId equals cur.CurrencyId
+                        where cash.CustomerId == CustomerId && cash.UserId == UserId
+                        group cash by new { fond.CashflowGroupId, fond.Name, user.UserId, user.Lastname, user.Firstname, cur.Description } into fondCash
+                        select new MemberCashflowByFondView
+                        {
+                            CashflowGroupId = fondCash.Key.CashflowGroupId,
+                            Name = fondCash.Key.Name,
+                            UserId = fondCash.Key.UserId,
+                            UserFullName = fondCash.Key.Lastname + " " + fondCash.Key.Firstname,
+                            Currency = fondCash.Key.Description,
+                            TotalAmount = fondCash.Sum(cash => cash.TransferTyp == TransferTyp.I ? cash.Amount : -1 * cash.Amount)
+                        }).ToList();
             }
         }
     }

@@ -81,7 +81,7 @@ namespace TontinardStandaloneDB.Repo.Impl
                             // entry must be saved first for that id to be present.
                             var histValue = JsonConvert.DeserializeObject<CashflowPublicAssociationHist>(JsonConvert.SerializeObject(cashflowPublicAssociation));
                             histValue.ActionDate = DateTime.Now;
-                            histValue.Action = CrudAction.Create;
+                            histValue.Action = CrudAction.CREATE;
                             dbContext.CashflowPublicAssociationHists.Add(histValue);
                             dbContext.SaveChanges();
                             transaction.Commit();
@@ -142,7 +142,7 @@ namespace TontinardStandaloneDB.Repo.Impl
                             var entity = dbContext.CashflowPublicAssociations.FirstOrDefault(t => t.CashflowPublicAssociationId == CashflowPublicAssociationId);
                             var histValue = JsonConvert.DeserializeObject<CashflowPublicAssociationHist>(JsonConvert.SerializeObject(entity));
                             histValue.ActionDate = DateTime.Now;
-                            histValue.Action = CrudAction.Delete;
+                            histValue.Action = CrudAction.DELETE;
                             dbContext.CashflowPublicAssociationHists.Add(histValue);
                             dbContext.SaveChanges();
                             dbContext.CashflowPublicAssociations.Remove(entity);
@@ -168,6 +168,53 @@ namespace TontinardStandaloneDB.Repo.Impl
                     // example, entries of 100 with type 1 and 30 with type 2 give a balance of 70.
                     // A customer with no entries gives 0.
                     return dbContext.CashflowPublicAssociations.Where(cash => cash.CustomerId == CustomerId).Sum(c => ((int)c.TransferTyp == 1 ? c.Amount : -1 * c.Amount));
+                }
+            }
+        }
+
+        public List<CashflowReportByFondView> GetCashflowReportByFondView(int CustomerId)
+        {
+            using (var dbContextfactory = new ApplicationDbContextFactory())
+            {
+                using (var dbContext = dbContextfactory.CreateDbContext(args))
+                {
+                    // Balance of every year per fund, signed as GetAssociationSold.
+                    return (from cash in dbContext.CashflowPublicAssociations
+                            join fond in dbContext.CashflowGroups on cash.CashflowGroupId equals fond.CashflowGroupId
+                            join cust in dbContext.Customers on cash.CustomerId equals cust.CustomerId
+                            join cur in dbContext.Currencies on cust.CurrencyId equals cur.CurrencyId
+                            where cash.CustomerId == CustomerId
+                            group cash by new { fond.CashflowGroupId, fond.Name, cur.Description } into fondCash
+                            select new CashflowReportByFondView
+                            {
+                                Name = fondCash.Key.Name,
+                                Currency = fondCash.Key.Description,
+                                TotalAmount = fondCash.Sum(c => (int)c.TransferTyp == 1 ? c.Amount : -1 * c.Amount)
+                            }).ToList();
+                }
+            }
+        }
+
+        public List<LastMonthsReportView> GetLastMonthsReportView(int CustomerId, int max = 12)
+        {
+            using (var dbContextfactory = new ApplicationDbContextFactory())
+            {
+                using (var dbContext = dbContextfactory.CreateDbContext(args))
+                {
+                    // Signed total per month of the last max months with entries, oldest first.
+                    return (from cash in dbContext.CashflowPublicAssociations
+                            join cust in dbContext.Customers on cash.CustomerId equals cust.CustomerId
+                            join cur in dbContext.Currencies on cust.CurrencyId equals cur.CurrencyId
+                            where cash.CustomerId == CustomerId
+                            group cash by new { cash.CashFlowDate.Year, cash.CashFlowDate.Month, cur.Description } into monthCash
+                            orderby monthCash.Key.Year descending, monthCash.Key.Month descending
+                            select new LastMonthsReportView
+                            {
+                                Year = monthCash.Key.Year,
+                                Month = monthCash.Key.Month,
+                                Currency = monthCash.Key.Description,
+                                TotalAmount = monthCash.Sum(c => (int)c.TransferTyp == 1 ? c.Amount : -1 * c.Amount)
+                            }).Take(max).ToList().OrderBy(m => m.Year).ThenBy(m => m.Month).ToList();
                 }
             }
         }
@@ -219,6 +266,79 @@ namespace TontinardStandaloneDB.Repo.Impl
                     return dbContext.CashflowGroups.FirstOrDefault(t => t.IsSystemMemberFees && t.CustomerId == CustomerId);
                 }
             }
+        }
+
+        public List<CashflowPublicAssociation> GetMembershipFee(int CustomerId)
+        {
+            using (var dbContextfactory = new ApplicationDbContextFactory())
+            {
+                using (var dbContext = dbContextfactory.CreateDbContext(args))
+                {
+                    return GetCashflowPublicAssociationDisplay(dbContext, dbContext.CashflowPublicAssociations.Where(cash => cash.CustomerId == CustomerId && cash.CashflowGroup.IsSystemMemberFees));
+                }
+            }
+        }
+
+        public List<CashflowPublicAssociation> GetMembershipFeesCalenderYear(int CalanderYearId)
+        {
+            using (var dbContextfactory = new ApplicationDbContextFactory())
+            {
+                using (var dbContext = dbContextfactory.CreateDbContext(args))
+                {
+                    // The same entries as GetMembershipFeesSoldByCalenderYear counts.
+                    return GetCashflowPublicAssociationDisplay(dbContext, dbContext.CashflowPublicAssociations.Where(cash => cash.CalanderYearId == CalanderYearId && cash.CashflowGroup.IsSystemMemberFees));
+                }
+            }
+        }
+
+        public List<CashflowPublicAssociation> GetCashflowPublicAssociation(int CustomerId, int CalenderYearId)
+        {
+            using (var dbContextfactory = new ApplicationDbContextFactory())
+            {
+                using (var dbContext = dbContextfactory.CreateDbContext(args))
+                {
+                    return GetCashflowPublicAssociationDisplay(dbContext, dbContext.CashflowPublicAssociations.Where(cash => cash.CustomerId == CustomerId && cash.CalanderYearId == CalenderYearId));
+                }
+            }
+        }
+
+        /// <summary>
+        /// The given entries by date with their display fields filled; an entry without member
+        /// gets an empty name. Navigation properties stay null.
+        /// </summary>
+        private List<CashflowPublicAssociation> GetCashflowPublicAssociationDisplay(TontinardSQLiteDBContext dbContext, IQueryable<CashflowPublicAssociation> cashflows)
+        {
+            return (from cash in cashflows
+                    join fond in dbContext.CashflowGroups on cash.CashflowGroupId equals fond.CashflowGroupId
+                    join transfer in dbContext.TransferTypes on cash.TransferTyp equals transfer.TransferTypeId
+                    join cal in dbContext.CalanderYears on cash.CalanderYearId equals cal.CalanderYearId
+                    join cust in dbContext.Customers on cash.CustomerId equals cust.CustomerId
+                    join cur in dbContext.Currencies on cust.CurrencyId equals cur.CurrencyId
+                    join user in dbContext.Users on cash.UserId equals (int?)user.UserId into users
+                    from user in users.DefaultIfEmpty()
+                    orderby cash.CashFlowDate
+                    select new CashflowPublicAssociation
+                    {
+                        CashflowPublicAssociationId = cash.CashflowPublicAssociationId,
+                        Amount = cash.Amount,
+                        CustomerId = cash.CustomerId,
+                        CalanderYearId = cash.CalanderYearId,
+                        CashflowGroupId = cash.CashflowGroupId,
+                        UserId = cash.UserId,
+                        TransferTyp = cash.TransferTyp,
+                        TransationReason = cash.TransationReason,
+                        Comment = cash.Comment,
+                        CashFlowDate = cash.CashFlowDate,
+                        CreationDate = cash.CreationDate,
+                        ModificationDate = cash.ModificationDate,
+                        ModifiedBy = cash.ModifiedBy,
+                        CreatedBy = cash.CreatedBy,
+                        Currency = cur.Description,
+                        CashflowGroupDisplay = fond.Name,
+                        TransferTypDisplay = transfer.Description,
+                        UserFullName = user == null ? "" : user.Lastname + " " + user.Firstname,
+                        CalanderYearDisplay = string.Format("{0:dd/MM/yyyy} - {1:dd/MM/yyyy}", cal.StartDate, cal.EndDate)
+                    }).ToList();
         }
 
         public decimal GetMembershipFeesSoldByCalenderYear(int CalanderYearId)
@@ -298,7 +418,7 @@ namespace TontinardStandaloneDB.Repo.Impl
                             // records the new values with the Update action.
                             var histValue = JsonConvert.DeserializeObject<CashflowPublicAssociationHist>(JsonConvert.SerializeObject(cashflowPublicAssociation));
                             histValue.ActionDate = DateTime.Now;
-                            histValue.Action = CrudAction.Update;
+                            histValue.Action = CrudAction.MODIFY;
                             dbContext.CashflowPublicAssociationHists.Add(histValue);
                             dbContext.SaveChanges();
                             transaction.Commit();

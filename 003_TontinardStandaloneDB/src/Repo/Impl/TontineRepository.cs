@@ -48,8 +48,6 @@ namespace TontinardStandaloneDB.Repo.Impl
 
         public void CloseTontineRound(List<TontineRoundParticipantView> setTontineRoundParticipantView)
         {
-            const int priceToPayPerDayOfForgottenTontine = 100;
-
             // The list must not be empty, because both this line and the Find below read its first
             // entry. Returns 0 when the customer has no current calendar year, and that 0 is then
             // stored on every sanction.
@@ -69,7 +67,7 @@ namespace TontinardStandaloneDB.Repo.Impl
                             // expected to belong to that round. Only cotisation rows are removed;
                             // sanctions recorded by an earlier closing are left in place.
                             List<TontineRoundCashflow> previousCotisationCashflowOfRound = context.TontineRoundCashflows
-                                                      .Where(cash => cash.TontineCashflowType == TontineCashflowType.TontineCotisation &&
+                                                      .Where(cash => cash.TontineCashflowType == TontineCashflowType.COTISATION &&
                                                        cash.TontineRoundId == setTontineRoundParticipantView.First().TontineRountId).ToList();
 
                             // Clearing earlier cotisations first lets a round be closed again: the
@@ -86,10 +84,10 @@ namespace TontinardStandaloneDB.Repo.Impl
                                     {
                                         Amount = entry.Amount,
                                         CreationDate = DateTime.Now,
-                                        TontineCashflowType = TontineCashflowType.TontineCotisation,
+                                        TontineCashflowType = TontineCashflowType.COTISATION,
                                         TontineRoundId = entry.TontineRountId,
-                                        TransationReason = TontineCashflowType.TontineCotisation.AsString(EnumFormat.Description),
-                                        TransferTyp = TransferTyp.CreditTransfer,
+                                        TransationReason = TontineCashflowType.COTISATION.AsString(EnumFormat.Description),
+                                        TransferTyp = TransferTyp.I,
                                         UserId = entry.UserId
                                     });
                                     // Each save is part of the open transaction. If any entry
@@ -111,9 +109,8 @@ namespace TontinardStandaloneDB.Repo.Impl
                                     {
                                         // The percentage rule overrides the fixed
                                         // SanctionByFailureAmount. With a percent of 5 and an
-                                        // entry Amount of 1000, the fine is 5 * 100 / 1000 = 0.5.
-                                        // A smaller Amount gives a larger fine.
-                                        sanctionAmount = (sanctionPercent * priceToPayPerDayOfForgottenTontine) / entry.Amount;
+                                        // entry Amount of 1000, the fine is 5 * 1000 / 100 = 50.
+                                        sanctionAmount = (sanctionPercent * entry.Amount) / 100;
                                         sanctionAmount = Math.Round(sanctionAmount.GetValueOrDefault(), 2);
                                     }
 
@@ -134,7 +131,7 @@ namespace TontinardStandaloneDB.Repo.Impl
                                             UserId = entry.UserId,
                                             IsPaymentCompleted = false,
                                             CalanderYearId = currentCalanderYearId,
-                                            Reason = TontineCashflowType.TontineSanction.AsString(EnumFormat.Description)
+                                            Reason = TontineCashflowType.ECHEC_TONTINE.AsString(EnumFormat.Description)
                                         });
                                         context.SaveChanges();
                                     }
@@ -491,6 +488,151 @@ namespace TontinardStandaloneDB.Repo.Impl
                             join ton in context.Tontines on cash.TontineId equals (int?)ton.TontineId
                             where cash.TontineId == TontineId && cash.TontineId > 0
                             select cash.Amount).Sum(entry => entry);
+                }
+            }
+        }
+
+        public decimal GetTontineSoldAmount(int TontineId)
+        {
+            using (ApplicationDbContextFactory _context = new ApplicationDbContextFactory())
+            {
+                using (TontinardSQLiteDBContext context = _context.CreateDbContext(args))
+                {
+                    // Cash of the tontine: its round cashflows, TransferTyp I adds, O subtracts.
+                    return (from cash in context.TontineRoundCashflows
+                            join round in context.TontineRounds on cash.TontineRoundId equals round.TontineRoundId
+                            where round.TontineId == TontineId
+                            select cash).Sum(cash => cash.TransferTyp == TransferTyp.I ? cash.Amount : -1 * cash.Amount);
+                }
+            }
+        }
+
+        public decimal GetTontineSoldOfInterestAmount(int TontineId)
+        {
+            using (ApplicationDbContextFactory _context = new ApplicationDbContextFactory())
+            {
+                using (TontinardSQLiteDBContext context = _context.CreateDbContext(args))
+                {
+                    return (from cash in context.TontineRoundCashflows
+                            join round in context.TontineRounds on cash.TontineRoundId equals round.TontineRoundId
+                            where round.TontineId == TontineId && cash.TontineCashflowType == TontineCashflowType.INTERET_VENTE
+                            select cash.Amount).Sum(entry => entry);
+                }
+            }
+        }
+
+        public List<TontineParticipant> GetTontineParticipants(int TontineId)
+        {
+            using (ApplicationDbContextFactory _context = new ApplicationDbContextFactory())
+            {
+                using (TontinardSQLiteDBContext context = _context.CreateDbContext(args))
+                {
+                    return (from part in context.TontineParticipants
+                            join user in context.Users on part.UserId equals user.UserId
+                            join ton in context.Tontines on part.TontineId equals ton.TontineId
+                            join cust in context.Customers on ton.CustomerId equals cust.CustomerId
+                            join cur in context.Currencies on cust.CurrencyId equals cur.CurrencyId
+                            where part.TontineId == TontineId
+                            select new TontineParticipant
+                            {
+                                TontineParticipantId = part.TontineParticipantId,
+                                Amount = part.Amount,
+                                UserId = part.UserId,
+                                TontineId = part.TontineId,
+                                UserFullName = user.Lastname + " " + user.Firstname,
+                                AmountDisplay = string.Format("{0} {1}", part.Amount, cur.Description)
+                            }).ToList();
+                }
+            }
+        }
+
+        public List<TontineRoundParticipantView> GetTontineRoundParticipantView(int TontineRoundId)
+        {
+            using (ApplicationDbContextFactory _context = new ApplicationDbContextFactory())
+            {
+                using (TontinardSQLiteDBContext context = _context.CreateDbContext(args))
+                {
+                    // One row per participant of the round's tontine; Contributed when the round
+                    // holds a cotisation of that member.
+                    return (from round in context.TontineRounds
+                            join part in context.TontineParticipants on round.TontineId equals part.TontineId
+                            join user in context.Users on part.UserId equals user.UserId
+                            join ton in context.Tontines on round.TontineId equals ton.TontineId
+                            join cust in context.Customers on ton.CustomerId equals cust.CustomerId
+                            join cur in context.Currencies on cust.CurrencyId equals cur.CurrencyId
+                            where round.TontineRoundId == TontineRoundId
+                            select new TontineRoundParticipantView
+                            {
+                                TontineId = round.TontineId,
+                                TontineRountId = round.TontineRoundId,
+                                Contributed = context.TontineRoundCashflows.Any(cash => cash.TontineRoundId == round.TontineRoundId && cash.UserId == part.UserId && cash.TontineCashflowType == TontineCashflowType.COTISATION),
+                                TontineRoundCashflowId = context.TontineRoundCashflows.Where(cash => cash.TontineRoundId == round.TontineRoundId && cash.UserId == part.UserId && cash.TontineCashflowType == TontineCashflowType.COTISATION)
+                                    .Select(cash => cash.TontineRoundCashflowId).FirstOrDefault(),
+                                UserId = part.UserId,
+                                Amount = part.Amount,
+                                UserFullName = user.Lastname + " " + user.Firstname,
+                                Currenry = cur.Description,
+                                DateDisplay = round.Day.ToString("dd/MM/yyyy")
+                            }).ToList();
+                }
+            }
+        }
+
+        public List<TontineCashflowRoundsView> GetTontineCashflowRoundsView(int TontineId)
+        {
+            using (ApplicationDbContextFactory _context = new ApplicationDbContextFactory())
+            {
+                using (TontinardSQLiteDBContext context = _context.CreateDbContext(args))
+                {
+                    // The rounds held so far (done or with cashflows): cotisations received,
+                    // interest, what all participants owed and who did not pay.
+                    List<TontineCashflowRoundsView> roundsView = (from round in context.TontineRounds
+                                                                  join ton in context.Tontines on round.TontineId equals ton.TontineId
+                                                                  join cust in context.Customers on ton.CustomerId equals cust.CustomerId
+                                                                  join cur in context.Currencies on cust.CurrencyId equals cur.CurrencyId
+                                                                  where round.TontineId == TontineId && (round.Done || context.TontineRoundCashflows.Any(cash => cash.TontineRoundId == round.TontineRoundId))
+                                                                  orderby round.Day
+                                                                  select new TontineCashflowRoundsView
+                                                                  {
+                                                                      TontineRoundId = round.TontineRoundId,
+                                                                      Currency = cur.Description,
+                                                                      DateDisplay = round.Day.ToString("dd/MM/yyyy"),
+                                                                      TotalAmountReceived = context.TontineRoundCashflows.Where(cash => cash.TontineRoundId == round.TontineRoundId && cash.TontineCashflowType == TontineCashflowType.COTISATION).Sum(cash => cash.Amount),
+                                                                      TotalAmountInterest = context.TontineRoundCashflows.Where(cash => cash.TontineRoundId == round.TontineRoundId && cash.TontineCashflowType == TontineCashflowType.INTERET_VENTE).Sum(cash => cash.Amount),
+                                                                      TotalContributionAwaited = context.TontineParticipants.Where(part => part.TontineId == round.TontineId).Sum(part => part.Amount)
+                                                                  }).ToList();
+                    // The participants without cotisation in the round.
+                    roundsView.ForEach(view => view.FailedMembers = string.Join(", ", GetTontineRoundParticipantView(view.TontineRoundId).Where(part => !part.Contributed).Select(part => part.UserFullName)));
+                    return roundsView;
+                }
+            }
+        }
+
+        public List<TontineWinnersView> GetTontineWinnersView(int TontineId)
+        {
+            using (ApplicationDbContextFactory _context = new ApplicationDbContextFactory())
+            {
+                using (TontinardSQLiteDBContext context = _context.CreateDbContext(args))
+                {
+                    // One row per payout (beneficiary or buyer) with the interest that member paid
+                    // in the same round.
+                    return (from cash in context.TontineRoundCashflows
+                            join round in context.TontineRounds on cash.TontineRoundId equals round.TontineRoundId
+                            join user in context.Users on cash.UserId equals user.UserId
+                            join ton in context.Tontines on round.TontineId equals ton.TontineId
+                            join cust in context.Customers on ton.CustomerId equals cust.CustomerId
+                            join cur in context.Currencies on cust.CurrencyId equals cur.CurrencyId
+                            where round.TontineId == TontineId && (cash.TontineCashflowType == TontineCashflowType.BENEFICAIRE || cash.TontineCashflowType == TontineCashflowType.VENTE_TONTINE)
+                            orderby round.Day
+                            select new TontineWinnersView
+                            {
+                                UserId = cash.UserId,
+                                Date = round.Day,
+                                UserFullName = user.Lastname + " " + user.Firstname,
+                                ReceivedAmount = cash.Amount,
+                                InterestAmount = context.TontineRoundCashflows.Where(interest => interest.TontineRoundId == cash.TontineRoundId && interest.UserId == cash.UserId && interest.TontineCashflowType == TontineCashflowType.INTERET_VENTE).Sum(interest => interest.Amount),
+                                Currency = cur.Description
+                            }).ToList();
                 }
             }
         }

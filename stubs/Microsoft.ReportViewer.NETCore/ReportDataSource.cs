@@ -6,16 +6,6 @@ namespace Microsoft.Reporting
     /// </summary>
     public class ReportDataSource
     {
-        public ReportDataSource()
-        {
-        }
-
-        public ReportDataSource(string name, object value)
-        {
-            Name = name;
-            Value = value;
-        }
-
         public string Name { get; set; }
         public object Value { get; set; }
     }

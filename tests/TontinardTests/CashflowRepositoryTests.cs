@@ -38,7 +38,7 @@ namespace TontinardTests
 
         private static void PayLoan(TestDatabase db, int customerId, int fundId, int userId, int loanId, decimal amount)
         {
-            var cash = Cash(customerId, fundId, userId, TransferTyp.O, amount, DateTime.Now, "Remboursement");
+            var cash = Cash(customerId, fundId, userId, TransferTyp.I, amount, DateTime.Now, "Remboursement");
             cash.LoanId = loanId;
             db.Cashflow.PayLoan(cash);
         }
@@ -180,10 +180,10 @@ namespace TontinardTests
             repo.AddNewSanction(new Sanction { CustomerId = customerId, UserId = users[1], Amount = 15, Reason = "Retard", SanctionDate = DateTime.Now, PaymentDeadline = DateTime.Now, IsActiv = true });
             var oldYear = repo.GetCurrentCalanderYear(customerId);
 
-            // As EndYearReportUC: each positive share moves out of and back into its fund for the member.
+            // As EndYearReportUC: each non-zero share moves out of and back into its fund for the member.
             var shares = repo.GetLoanEarningByUser(customerId);
             Assert.Equal(100m, Assert.Single(shares).EarningAmount);
-            var data = shares.Where(r => r.EarningAmount > 0).Select(r => new EndReportData { UserId = r.UserId, FromCashflowGroupId = r.CashflowGroupId, ToCashflowGroupId = r.CashflowGroupId, EarningAmount = r.EarningAmount }).ToList();
+            var data = shares.Where(r => r.EarningAmount != 0).Select(r => new EndReportData { UserId = r.UserId, FromCashflowGroupId = r.CashflowGroupId, ToCashflowGroupId = r.CashflowGroupId, EarningAmount = r.EarningAmount }).ToList();
             repo.PerformCalanderYearEnReport(customerId, oldYear.CalanderYearId, "admin", data);
 
             var newYear = repo.GetCurrentCalanderYear(customerId);

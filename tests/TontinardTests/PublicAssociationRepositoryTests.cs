@@ -70,13 +70,13 @@ namespace TontinardTests
             var first = repo.GetCurrentCalanderYear(customerId);
             repo.CreateCashflowPublicAssociation(Entry(customerId, first.CalanderYearId, repo.GetCashflowGroupForMembershipFees(customerId).CashflowGroupId, users[0], TransferTyp.I, 10, DateTime.Now));
 
-            var next = new CalanderYear { CustomerId = customerId, StartDate = new DateTime(2030, 1, 1), EndDate = new DateTime(2030, 12, 31) };
+            var next = new CalanderYear { CustomerId = customerId, StartDate = new DateTime(2130, 1, 1), EndDate = new DateTime(2130, 12, 31) };
             repo.CreateCalanderYear(next);
-            var unused = new CalanderYear { CustomerId = customerId, StartDate = new DateTime(2031, 1, 1), EndDate = new DateTime(2031, 12, 31) };
+            var unused = new CalanderYear { CustomerId = customerId, StartDate = new DateTime(2131, 1, 1), EndDate = new DateTime(2131, 12, 31) };
             repo.CreateCalanderYear(unused);
-            repo.CreateCalanderYear(new CalanderYear { CustomerId = customerId, StartDate = new DateTime(2032, 1, 1), EndDate = new DateTime(2032, 12, 31) });
+            repo.CreateCalanderYear(new CalanderYear { CustomerId = customerId, StartDate = new DateTime(2132, 1, 1), EndDate = new DateTime(2132, 12, 31) });
             var years = repo.GetCalanderYears(customerId);
-            Assert.Equal(new[] { 2032, 2031, 2030, DateTime.Now.Year }, years.Select(y => y.StartDate.Year));
+            Assert.Equal(new[] { 2132, 2131, 2130, first.StartDate.Year }, years.Select(y => y.StartDate.Year));
             Assert.Equal(new[] { true, false, false, false }, years.Select(y => y.IsCurrent));
 
             Assert.Throws<TontinardDbActionNotAllowdException>(() => repo.DeleteCalanderYear(first.CalanderYearId));

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using TontinardDtos;
@@ -20,6 +21,14 @@ namespace TontinardTests
         public CashflowRepository Cashflow { get; }
         public PublicAssociationRepository PublicAssociation { get; }
         public TontineRepository Tontine { get; }
+
+        /// <summary>
+        /// Amounts and dates are checked as text: the same culture on every machine.
+        /// </summary>
+        static TestDatabase()
+        {
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
+        }
 
         public TestDatabase()
         {

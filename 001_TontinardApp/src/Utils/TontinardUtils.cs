@@ -81,8 +81,6 @@ namespace TontinardApp.Utils
                 
                 int maxGroup= int.Parse(doc.SelectSingleNode("/SoftwareLicenseInformation/MaxGroupAllowed").InnerText);
 
-                MAX_ALLOWED_ASSOCIATION = maxGroup;
-
                 if (deviceId != GenarateDeviceId() || endDate < DateTime.Now) 
                 {
                     return false;
@@ -96,6 +94,8 @@ namespace TontinardApp.Utils
                     }
                 }
 
+                // Only a licence that passed every check raises the number of groups.
+                MAX_ALLOWED_ASSOCIATION = maxGroup;
                 return true;
 
             }

@@ -74,8 +74,9 @@ namespace TontinardApp.Views.CashlowViews
                 }
 
                 // Each member's earning leaves the fund as group money and comes back in the same
-                // fund as the member's own.
-                var endReportData = _lstLoanEarningByUser.Where(r => r.EarningAmount > 0).Select(r => new EndReportData
+                // fund as the member's own. Every non-zero share is passed, negative ones included,
+                // so the shares add up to the earning.
+                var endReportData = _lstLoanEarningByUser.Where(r => r.EarningAmount != 0).Select(r => new EndReportData
                 {
                     UserId = r.UserId,
                     FromCashflowGroupId = r.CashflowGroupId,

@@ -601,8 +601,19 @@ namespace TontinardStandaloneDB.Repo.Impl
                                                                       TotalAmountInterest = context.TontineRoundCashflows.Where(cash => cash.TontineRoundId == round.TontineRoundId && cash.TontineCashflowType == TontineCashflowType.INTERET_VENTE).Sum(cash => cash.Amount),
                                                                       TotalContributionAwaited = context.TontineParticipants.Where(part => part.TontineId == round.TontineId).Sum(part => part.Amount)
                                                                   }).ToList();
-                    // The participants without cotisation in the round.
-                    roundsView.ForEach(view => view.FailedMembers = string.Join(", ", GetTontineRoundParticipantView(view.TontineRoundId).Where(part => !part.Contributed).Select(part => part.UserFullName)));
+                    // The participants without cotisation in the round, from one read of the
+                    // participants and one of the tontine's cotisations.
+                    var participants = (from part in context.TontineParticipants
+                                        join user in context.Users on part.UserId equals user.UserId
+                                        where part.TontineId == TontineId
+                                        select new { part.UserId, UserFullName = user.Lastname + " " + user.Firstname }).ToList();
+                    var cotisations = (from cash in context.TontineRoundCashflows
+                                       join round in context.TontineRounds on cash.TontineRoundId equals round.TontineRoundId
+                                       where round.TontineId == TontineId && cash.TontineCashflowType == TontineCashflowType.COTISATION
+                                       select new { cash.TontineRoundId, cash.UserId }).ToList();
+                    roundsView.ForEach(view => view.FailedMembers = string.Join(", ", participants
+                        .Where(part => !cotisations.Any(cash => cash.TontineRoundId == view.TontineRoundId && cash.UserId == part.UserId))
+                        .Select(part => part.UserFullName)));
                     return roundsView;
                 }
             }

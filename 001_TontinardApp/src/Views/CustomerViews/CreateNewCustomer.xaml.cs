@@ -218,8 +218,8 @@ namespace TontinardApp.Views.CustomerViews
                 return string.Format(_notValidAttributStrFmt, Resource1.CURRENCY_LABEL, "");
             }
 
-            //If is a new Customer and user dont exit
-            if (!_custormerPageRequestData.IsEditModus && _custormerPageRequestData.UserId <= 0)
+            //If is a new Customer whose new admin user is built from the admin fields
+            if (!_custormerPageRequestData.IsEditModus && (_custormerPageRequestData.IsSuperAdmin || _custormerPageRequestData.UserId <= 0))
             {
                 isValid = _RequiredFiedValidationRule.Validate(AdminLastname.Text, CultureInfo.InvariantCulture);
 

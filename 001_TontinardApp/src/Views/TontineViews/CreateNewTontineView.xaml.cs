@@ -191,9 +191,8 @@ namespace TontinardApp.Views.TontineViews
         /// </summary>
         private void TbxSanctionPercentage_LostFocus(object sender, RoutedEventArgs e)
         {
-            // decimal.Parse throws on non-numeric text and the exception is not caught here.
             if (!string.IsNullOrEmpty(TbxSanctionPercentage!.Text.Trim())
-                && decimal.Parse(TbxSanctionPercentage!.Text) > 0)
+                && decimal.TryParse(TbxSanctionPercentage!.Text, out decimal lPercentage) && lPercentage > 0)
             {
                 TbxSanctionAmount!.Text = "0";
             }
@@ -206,7 +205,7 @@ namespace TontinardApp.Views.TontineViews
         private void TbxSanctionAmount_LostFocus(object sender, RoutedEventArgs e)
         {
             if (!string.IsNullOrEmpty(TbxSanctionAmount!.Text.Trim())
-                && decimal.Parse(TbxSanctionAmount!.Text) > 0)
+                && decimal.TryParse(TbxSanctionAmount!.Text, out decimal lAmount) && lAmount > 0)
             {
                 TbxSanctionPercentage!.Text = "0";
             }

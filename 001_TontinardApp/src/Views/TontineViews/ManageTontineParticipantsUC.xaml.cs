@@ -107,7 +107,7 @@ namespace TontinardApp.Views.TontineViews
         /// </summary>
         private void tontinePArticipantsGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            TontineParticipant lSelectedTontineParticipant = (TontineParticipant)tontinePArticipantsGrid.SelectedItem;
+            TontineParticipant lSelectedTontineParticipant = tontinePArticipantsGrid.SelectedItem as TontineParticipant;
             if (lSelectedTontineParticipant != null)
             {
                 tbxID.Text = lSelectedTontineParticipant.TontineParticipantId.ToString();

@@ -13,10 +13,10 @@ namespace TontinardDtos
         public int CashflowId { get; set; }
 
         /// <summary>
-        /// The pattern needs a dot and at most two decimals, so "10" alone does not match when
-        /// checked as text; decimal(18,2) stores two places.
+        /// The pattern takes a whole number or at most two decimals after a dot or a comma, as
+        /// the culture writes it; decimal(18,2) stores two places.
         /// </summary>
-        [RegularExpression(@"^\d+\.\d{0,2}$")]
+        [RegularExpression(@"^\d+([.,]\d{0,2})?$")]
         [Range(0d, 1e+16)]
         [Column(TypeName = "decimal(18,2)")]
         public decimal Amount { get; set; }

@@ -13,7 +13,7 @@ namespace TontinardDtos
         /// <summary>
         /// The same amount rules as Cashflow: not negative, two decimals.
         /// </summary>
-        [RegularExpression(@"^\d+\.\d{0,2}$")]
+        [RegularExpression(@"^\d+([.,]\d{0,2})?$")]
         [Range(0d, 1e+16)]
         [Column(TypeName = "decimal(18,2)")]
         public decimal Amount { get; set; }

@@ -19,7 +19,7 @@ namespace TontinardDtos
         public int CalanderYearId { get; set; }
         public CalanderYear CalanderYear { get; set; }
 
-        [RegularExpression(@"^\d+\.\d{0,2}$")]
+        [RegularExpression(@"^\d+([.,]\d{0,2})?$")]
         [Range(0d, 1e+16)]
         [Required]
         [Column(TypeName = "decimal(18,2)")]
@@ -28,7 +28,7 @@ namespace TontinardDtos
         /// <summary>
         /// RepaymentAmount is what is to be paid back, held apart from Amount.
         /// </summary>
-        [RegularExpression(@"^\d+\.\d{0,2}$")]
+        [RegularExpression(@"^\d+([.,]\d{0,2})?$")]
         [Range(0d, 1e+16)]
         [Required]
         [Column(TypeName = "decimal(18,2)")]

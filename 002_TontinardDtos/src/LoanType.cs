@@ -34,7 +34,7 @@ namespace TontinardDtos
         /// <summary>
         /// Percent, not a fraction: 5.5 means 5.5 %, and the range stops below 100.
         /// </summary>
-        [RegularExpression(@"^\d+\.\d{0,2}$")]
+        [RegularExpression(@"^\d+([.,]\d{0,2})?$")]
         [Range(0d, 99.99)]
         [Column(TypeName = "decimal(18,2)")]
         public decimal InterestRateInPercent { get; set; }

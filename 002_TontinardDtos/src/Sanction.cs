@@ -51,14 +51,14 @@ namespace TontinardDtos
         /// <summary>
         /// AmountRefunded is what has been paid so far; Amount is the full penalty.
         /// </summary>
-        [RegularExpression(@"^\d+\.\d{0,2}$")]
+        [RegularExpression(@"^\d+([.,]\d{0,2})?$")]
         [Range(0d, 1e+16)]
         [Column(TypeName = "decimal(18,2)")]
         public decimal AmountRefunded { get; set; }
 
         public string Reason { get; set; }
 
-        [RegularExpression(@"^\d+\.\d{0,2}$")]
+        [RegularExpression(@"^\d+([.,]\d{0,2})?$")]
         [Range(0d, 1e+16)]
         [Required]
         [Column(TypeName = "decimal(18,2)")]

@@ -39,10 +39,10 @@ namespace TontinardDtos
         public string Rules { get; set; }
 
         /// <summary>
-        /// Validation expects digits, a dot, then up to two decimals, and at most 10^16; Required
-        /// on a non-nullable decimal always passes.
+        /// Validation expects digits, then up to two decimals after a dot or a comma, and at most
+        /// 10^16; Required on a non-nullable decimal always passes.
         /// </summary>
-        [RegularExpression(@"^\d+\.\d{0,2}$")]
+        [RegularExpression(@"^\d+([.,]\d{0,2})?$")]
         [Range(0, 10000000000000000)]
         [Required]
         [Column(TypeName = "decimal(18,2)")]
@@ -52,12 +52,12 @@ namespace TontinardDtos
         /// Optional penalty as a percentage below 100, kept alongside the optional fixed penalty
         /// amount.
         /// </summary>
-        [RegularExpression(@"^\d+\.\d{0,2}$")]
+        [RegularExpression(@"^\d+([.,]\d{0,2})?$")]
         [Range(0.00, 99.99)]
         [Column(TypeName = "decimal(18,2)")]
         public decimal? SanctionByFailurePercent { get; set; }
 
-        [RegularExpression(@"^\d+\.\d{0,2}$")]
+        [RegularExpression(@"^\d+([.,]\d{0,2})?$")]
         [Range(0, 10000000000000000)]
         [Column(TypeName = "decimal(18,2)")]
         public decimal? SanctionByFailureAmount { get; set; }

@@ -11,7 +11,7 @@ namespace TontinardDtos
     {
         [Key]
         public int TontineParticipantId { get; set; }
-        [RegularExpression(@"^\d+\.\d{0,2}$")]
+        [RegularExpression(@"^\d+([.,]\d{0,2})?$")]
         [Range(0, 10000000000000000)]
         public decimal Amount { get; set; }
 

@@ -22,7 +22,7 @@ namespace TontinardDtos
         /// Amount is never negative under Range; direction comes from TransferTyp, not sign.
         /// </summary>
         [Required]
-        [RegularExpression(@"^\d+\.\d{0,2}$")]
+        [RegularExpression(@"^\d+([.,]\d{0,2})?$")]
         [Range(0, 10000000000000000)]
         [Column(TypeName = "decimal(18,2)")]
         public decimal Amount { get; set; }

@@ -12,7 +12,7 @@ using Microsoft.Reporting;
 
 namespace Microsoft.Reporting.NETCore
 {
-    public class LocalReport
+    public class LocalReport : IDisposable
     {
         private readonly Dictionary<string, string> _parameters = new Dictionary<string, string>();
 
@@ -25,6 +25,13 @@ namespace Microsoft.Reporting.NETCore
             {
                 _parameters[parameter.Name] = string.Join(", ", parameter.Values);
             }
+        }
+
+        /// <summary>
+        /// The stand-in holds no rendering resources, so there is nothing to release.
+        /// </summary>
+        public void Dispose()
+        {
         }
 
         /// <summary>

@@ -110,6 +110,11 @@ namespace TontinardTests
 
             PayLoan(db, customerId, fundId, users[1], loanId, 180);
             Assert.Empty(repo.GetLoan(customerId, true));
+            // A deleted repayment reopens the loan, which takes it again.
+            repo.DeleteCashflow(repo.GetCashflow(customerId).Single(c => c.LoanId == loanId && c.Amount == 180).CashflowId);
+            Assert.Equal(180m, Assert.Single(repo.GetLoan(customerId, true)).RestAmount);
+            PayLoan(db, customerId, fundId, users[1], loanId, 180);
+            Assert.Empty(repo.GetLoan(customerId, true));
             Assert.Equal(0m, Assert.Single(repo.GetLoan(customerId, false)).RestAmount);
             Assert.Equal(880m, repo.GetCashflowReportByFondView(customerId).Single().TotalAmount);
 
@@ -133,6 +138,11 @@ namespace TontinardTests
             PaySanction(db, customerId, sanction, 30);
             Assert.Equal(70m, repo.GetSanction(customerId).Single().RestAmount);
             Assert.Throws<TontinardDbActionNotAllowdException>(() => PaySanction(db, customerId, sanction, 80));
+            PaySanction(db, customerId, sanction, 70);
+            Assert.Empty(repo.GetSanction(customerId));
+            // A deleted payment is owed again and can be paid again.
+            repo.DeleteCashflow(repo.GetCashflow(customerId).Single(c => c.SanctionId == sanction.SanctionId && c.Amount == 70).CashflowId);
+            Assert.Equal(70m, Assert.Single(repo.GetSanction(customerId)).RestAmount);
             PaySanction(db, customerId, sanction, 70);
             Assert.Empty(repo.GetSanction(customerId));
             var fund = Assert.Single(repo.GetCashflowReportByFondView(customerId));

@@ -19,7 +19,7 @@ namespace TontinardApp.Utils
 
             decimal decimalOut;
 
-            if (MaxValue.HasValue && decimal.TryParse(this.Text + e.Text, out decimalOut))
+            if (MaxValue.HasValue && decimal.TryParse(this.Text.Remove(SelectionStart, SelectionLength).Insert(SelectionStart, e.Text), out decimalOut))
             {
                 if (decimalOut > MaxValue.Value)
                 {

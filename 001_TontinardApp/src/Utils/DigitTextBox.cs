@@ -15,7 +15,7 @@ namespace TontinardApp.Utils
             }
 
             int intOut;
-            if (MaxValue.HasValue && int.TryParse(this.Text + e.Text, out intOut))
+            if (MaxValue.HasValue && int.TryParse(this.Text.Remove(SelectionStart, SelectionLength).Insert(SelectionStart, e.Text), out intOut))
             {
                 if (intOut > MaxValue.Value)
                 {

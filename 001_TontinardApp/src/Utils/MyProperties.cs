@@ -33,6 +33,7 @@ namespace TontinardApp.Utils
         {
             IsAdmin = false;
             IsSuperAdmin = false;
+            ActivUserFirstname = "";
             ActivUserLastname = "";
             ActivUserId = -1;
             ActivCustomerId = -1;

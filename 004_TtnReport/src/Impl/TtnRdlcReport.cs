@@ -124,7 +124,7 @@ namespace TtnReport.Impl
             try
             {
                 var customer = _administrationRepository.GetCustomerById(_CustomerId);
-                var lr = new LocalReport();
+                using var lr = new LocalReport();
                 lr.DataSources.Clear();
                 // The template path is relative to the process working directory, not the assembly
                 // location, so the working directory must hold the RdlcRport folder.
@@ -204,7 +204,7 @@ namespace TtnReport.Impl
             {
                 var customer = _administrationRepository.GetCustomerById(_CustomerId);
 
-                var lr = new LocalReport();
+                using var lr = new LocalReport();
                 lr.DataSources.Clear();
                 lr.ReportPath = Path.Combine(Environment.CurrentDirectory, "RdlcRport", "TontinardCustomerReport.rdlc");
                 var rdsMemberCashflowByGroupDS = new ReportDataSource();
@@ -330,7 +330,7 @@ namespace TtnReport.Impl
             var sanctionPayment = _tontineRepository.GetTontineSoldOfSanctionPay(TontineId);
             var tontine = _tontineRepository.GetTontineById(TontineId);
 
-            var lr = new LocalReport();
+            using var lr = new LocalReport();
             lr.DataSources.Clear();
             lr.ReportPath = Path.Combine(Environment.CurrentDirectory, "RdlcRport", "TontinardTontineReport.rdlc");
             var TontineCashflowDS = new ReportDataSource();

@@ -69,6 +69,7 @@ namespace TontinardApp.Views.AdministrationViews
             }
             catch (Exception ex)
             {
+                MessageBox.Show("Erreur de requête des données: " + ex.Message);
                 _logger.Error("Error when fill TransactionTyps grid", ex);
             }
         }
@@ -79,8 +80,8 @@ namespace TontinardApp.Views.AdministrationViews
                 if (data != null)
                 {
                     this.tbxID.Text = data.TransactionTypId.ToString();
-                    this.tbxName.Text = data.Name.ToString();
-                    this.tbxDescription.Text = data.Description.ToString();
+                    this.tbxName.Text = data.Name;
+                    this.tbxDescription.Text = data.Description;
                     this.CbxTransferType.SelectedItem = this._lstTransferType.FirstOrDefault(entry => entry.TransferTypeId == data.TransferTypeId);
                     this.cbxIsAtiv.IsChecked = data.IsActiv;
                 }

@@ -120,6 +120,7 @@ namespace TontinardApp.Views.CashlowViews
             }
             catch (Exception ex)
             {
+                MessageBox.Show("Le remboursement n'a pas pu être enregistré: " + ex.Message);
                 _logger.Error("Error when try to pay loan", ex);
             }
         }

@@ -119,6 +119,7 @@ namespace TontinardApp.Views.CashlowViews
             }
             catch (Exception ex)
             {
+                MessageBox.Show("Le paiement de la sanction n'a pas pu être enregistré: " + ex.Message);
                 _logger.Error("Error when try to pay sanction", ex);
             }
         }

@@ -238,16 +238,15 @@ namespace TontinardApp.Views.CashlowViews
                     {
                         var p = o as CashflowCustomData;
                         // Matching is case-insensitive substring search over every displayed
-                        // column; a row matches if any one column contains the text. A null column
-                        // value throws inside the predicate, which the surrounding catch does not
-                        // reach because the view runs it later.
+                        // column; a row matches if any one column contains the text. An empty
+                        // column is searched as empty text.
                         return p.DisplayAmount.ToLower().Contains(filterText.ToLower()) ||
                                 p.CashFlowDate.ToString().ToLower().Contains(filterText.ToLower()) ||
-                                p.TransationReason.ToString().ToLower().Contains(filterText.ToLower()) ||
-                                p.TransferTypeName.ToString().ToLower().Contains(filterText.ToLower()) ||
-                                p.UserFullName.ToString().ToLower().Contains(filterText.ToLower()) ||
-                                p.Comment.ToString().ToLower().Contains(filterText.ToLower()) ||
-                                p.CashflowGroupName.ToString().ToLower().Contains(filterText.ToLower());
+                                (p.TransationReason ?? "").ToLower().Contains(filterText.ToLower()) ||
+                                (p.TransferTypeName ?? "").ToLower().Contains(filterText.ToLower()) ||
+                                (p.UserFullName ?? "").ToLower().Contains(filterText.ToLower()) ||
+                                (p.Comment ?? "").ToLower().Contains(filterText.ToLower()) ||
+                                (p.CashflowGroupName ?? "").ToLower().Contains(filterText.ToLower());
                     };
                 }
             }

@@ -354,6 +354,10 @@ namespace TontinardApp.Views.CustomerViews
                         MessageButtons.Ok);
                     messageBox.ShowDialog();
                 }
+                else
+                {
+                    new TontinardYesNoMessageBox(string.Format("L'opération à échoué: {0}", ex.Message), MessageType.Warning, MessageButtons.Ok).ShowDialog();
+                }
                 _logger.Error("Erreur d'insertion - unique constraints:", ex);
             }
             catch (Exception ex)

@@ -170,10 +170,11 @@ namespace TontinardApp.Views.Dashboard
                 {
                     _administrationRepository.DeleteCustomer(toDeletecustomerId);
 
-                    // The active group is matched by name rather than id, so another group with
-                    // the same name also resets the title.
-                    if (MyProperties.Instance.ActivCustomerName == customer.CustomerName)
+                    // Deleting the active group leaves no group selected.
+                    if (MyProperties.Instance.ActivCustomerId == toDeletecustomerId)
                     {
+                        MyProperties.Instance.ActivCustomerId = -1;
+                        MyProperties.Instance.ActivCustomerName = Properties.Resource1.NO_ACCOUNTTING_SELECTED;
                         MainWindow mainWindow = (MainWindow)Window.GetWindow(this);
 
                         mainWindow.CurrentPageMainTitle = Properties.Resource1.NO_ACCOUNTTING_SELECTED;

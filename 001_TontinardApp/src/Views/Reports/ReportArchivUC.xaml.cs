@@ -260,7 +260,7 @@ namespace TontinardApp.Views.Reports
 			}
 			catch (Exception ex)
 			{
-				MessageBox.Show("Une erreur est survenue lors de votre requête: ", ex.Message ?? "");
+				MessageBox.Show("Une erreur est survenue lors de votre requête: " + (ex.Message ?? ""));
 				_logger.Error("Error when try to generate repport: ", ex);
 			}
 		}

@@ -103,7 +103,7 @@ namespace TontinardApp.Views.TontineViews
         {
             try
             {
-                _tontineRepository!.CreateTontine(new Tontine
+                Tontine tontine = new Tontine
                 {
                     ContributionAmount = decimal.Parse(TbxContributionAmount!.Text),
                     CustomerId = _CustomerId,
@@ -117,7 +117,17 @@ namespace TontinardApp.Views.TontineViews
                     TontineTypeId = (int)CbxTontineType!.SelectedValue,
                     Terminated = false,
                     PaymentMode = "NONE"
-                });
+                };
+                // In edit mode the tontine opened keeps its id and is updated, not created again.
+                if (_IsEditMode)
+                {
+                    tontine.TontineId = _TontineId;
+                    _tontineRepository!.UpdateTontine(tontine);
+                }
+                else
+                {
+                    _tontineRepository!.CreateTontine(tontine);
+                }
 
                 DialogResult = true;
             }

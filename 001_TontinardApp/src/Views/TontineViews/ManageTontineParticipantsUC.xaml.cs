@@ -176,6 +176,15 @@ namespace TontinardApp.Views.TontineViews
                 // ends up in the catch.
                 if (lParticipantId > 0)
                 {
+                    // Another participant cannot be given a user who is already a member.
+                    if (_lstTontineParticipant.Any(member => member.UserId == lNewSelectedUser.UserId && member.TontineParticipantId != lParticipantId))
+                    {
+                        new TontinardYesNoMessageBox(String.Format("{0} est deja membre de la tontine. Vous pouvez juste modifier le montant de sa cotisation",
+                                                                    lNewSelectedUser.UserFullName), MessageType.Warning, MessageButtons.Ok)
+                        .ShowDialog();
+                        ResetValues();
+                        return;
+                    }
                     TontineParticipant lModParticipant = _lstTontineParticipant.FirstOrDefault(p => p.TontineParticipantId == lParticipantId);
                     lModParticipant.UserId = lNewSelectedUser.UserId;
                     lModParticipant.Amount = Decimal.Parse(tbxParticipantAmount.Text);

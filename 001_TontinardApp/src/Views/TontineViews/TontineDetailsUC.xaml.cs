@@ -78,7 +78,7 @@ namespace TontinardApp.Views.TontineViews
         private void SetInitialData()
         {
             // A failure at any point leaves the later steps undone, for example the participants
-            // tab or the balances, and it is only logged. The control is still displayed.
+            // tab or the balances, and it is shown and logged. The control is still displayed.
             try
             {
                 mTontineRoundsUC = new TontineRoundsUC(_administrationRepository, _cashflowRepository, _tontineRepository, _CustomerId, _Tontine.TontineId);
@@ -94,6 +94,7 @@ namespace TontinardApp.Views.TontineViews
             }
             catch (Exception ex)
             {
+                MessageBox.Show("Une erreur est survenue lors de votre requête: " + (ex.Message ?? ""));
                 _logger.Error("Init data error: ", ex);
             }
         }

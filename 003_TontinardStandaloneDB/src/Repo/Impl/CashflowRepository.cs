@@ -136,7 +136,7 @@ namespace TontinardStandaloneDB.Repo.Impl {
                         // Deleting the Out cashflow of a loan also removes every cashflow pointing
                         // to that loan and then the loan itself. Each step is saved in turn, so
                         // the loan row is gone before its own cashflow is removed. Deleting an In
-                        // cashflow removes only that row.
+                        // payment of a sanction or a loan takes it back from that sanction or loan.
                         if(Cashflow.TransferTyp == TransferTyp.O)
                         {
                             Loan loan = ctx.Loans.FirstOrDefault(entry => entry.CashflowId == CashflowId);
@@ -150,6 +150,19 @@ namespace TontinardStandaloneDB.Repo.Impl {
                                 ctx.Loans.Remove(loan);
                                 ctx.SaveChanges();
                             }
+                        }
+                        else if (Cashflow.SanctionId > 0)
+                        {
+                            Sanction sanction = ctx.Sanctions.Find(Cashflow.SanctionId);
+                            sanction.AmountRefunded -= Cashflow.Amount;
+                            sanction.IsPaymentCompleted = false;
+                            sanction.IsActiv = true;
+                            ctx.SaveChanges();
+                        }
+                        else if (Cashflow.LoanId > 0)
+                        {
+                            ctx.Loans.Find(Cashflow.LoanId).RepaymentComplete = false;
+                            ctx.SaveChanges();
                         }
 
                         ctx.Cashflows.Remove(Cashflow);
@@ -283,8 +296,7 @@ namespace TontinardStandaloneDB.Repo.Impl {
                     try
                     {
                         Loan loan = ctx.Loans.FirstOrDefault(entry => entry.LoanId == cashflow.LoanId && entry.CustomerId == cashflow.CustomerId && entry.RepaymentComplete == false);
-                        // A missing or already repaid loan adds nothing, but the transaction still
-                        // commits without any error.
+                        // A missing or already repaid loan is refused.
                         if (loan != null && loan.LoanId > 0)
                         {
                             // Only In cashflows count as repayments. The Out cashflow that paid
@@ -324,6 +336,10 @@ namespace TontinardStandaloneDB.Repo.Impl {
                             }
 
                         }
+                        else
+                        {
+                            throw new TontinardDbActionNotAllowdException("La dette est introuvable ou déjà remboursée");
+                        }
                         transaction.Commit();
                     }
                     catch (Exception ex)
@@ -346,8 +362,7 @@ namespace TontinardStandaloneDB.Repo.Impl {
                     try
                     {
                         Sanction sanction = ctx.Sanctions.FirstOrDefault(entry => entry.SanctionId == cashflow.SanctionId && entry.CustomerId == cashflow.CustomerId && entry.IsPaymentCompleted == false && entry.IsActiv == true);
-                        // A missing, inactive or fully paid sanction adds nothing, and the
-                        // transaction still commits.
+                        // A missing, inactive or fully paid sanction is refused.
                         if (sanction != null && sanction.SanctionId > 0)
                         {
                             // AmountRefunded is kept as a running total on the sanction, while
@@ -370,10 +385,8 @@ namespace TontinardStandaloneDB.Repo.Impl {
 
                                 sanction.ModificationDate = DateTime.Now;
                                 sanction.IsPaymentCompleted = sanctionAmount >= sanction.Amount;
-                                // This is always true here, because the check above only lets
-                                // sanctionAmount up to Amount. A fully paid sanction therefore
-                                // stays IsActiv.
-                                sanction.IsActiv = sanctionAmount <= sanction.Amount;
+                                // A fully paid sanction is no longer active.
+                                sanction.IsActiv = sanctionAmount < sanction.Amount;
                                 sanction.AmountRefunded = sanctionAmount;
                                 ctx.Sanctions.Update(sanction);
                                 ctx.SaveChanges();
@@ -383,6 +396,10 @@ namespace TontinardStandaloneDB.Repo.Impl {
                                 throw new TontinardDbActionNotAllowdException("Le montant de la sanction payé est superieur à la sanction impayée");
                             }
 
+                        }
+                        else
+                        {
+                            throw new TontinardDbActionNotAllowdException("La sanction est introuvable, inactive ou déjà payée");
                         }
                         transaction.Commit();
                     }

@@ -171,20 +171,21 @@ namespace TontinardApp.Views.TontineViews
                 {
                     lParticipantId = Int32.Parse(tbxID.Text);
                 }
+                // A user can be in a tontine only once. Someone who is already a member can
+                // only have their amount changed, by editing their own participation.
+                if (_lstTontineParticipant.Any(member => member.UserId == lNewSelectedUser.UserId && member.TontineParticipantId != lParticipantId))
+                {
+                    new TontinardYesNoMessageBox(String.Format("{0} est deja membre de la tontine. Vous pouvez juste modifier le montant de sa cotisation",
+                                                                lNewSelectedUser.UserFullName), MessageType.Warning, MessageButtons.Ok)
+                    .ShowDialog();
+                    ResetValues();
+                    return;
+                }
                 // The id has to be found in the list that is currently loaded. An id typed by hand
                 // that is not in the list gives null, which throws when it is dereferenced and
                 // ends up in the catch.
                 if (lParticipantId > 0)
                 {
-                    // Another participant cannot be given a user who is already a member.
-                    if (_lstTontineParticipant.Any(member => member.UserId == lNewSelectedUser.UserId && member.TontineParticipantId != lParticipantId))
-                    {
-                        new TontinardYesNoMessageBox(String.Format("{0} est deja membre de la tontine. Vous pouvez juste modifier le montant de sa cotisation",
-                                                                    lNewSelectedUser.UserFullName), MessageType.Warning, MessageButtons.Ok)
-                        .ShowDialog();
-                        ResetValues();
-                        return;
-                    }
                     TontineParticipant lModParticipant = _lstTontineParticipant.FirstOrDefault(p => p.TontineParticipantId == lParticipantId);
                     lModParticipant.UserId = lNewSelectedUser.UserId;
                     lModParticipant.Amount = Decimal.Parse(tbxParticipantAmount.Text);
@@ -192,16 +193,6 @@ namespace TontinardApp.Views.TontineViews
                 }
                 else
                 {
-                    // A user can be in a tontine only once. Someone who is already a member can
-                    // only have their amount changed, through the edit branch.
-                    if (_lstTontineParticipant.Any(member => member.UserId == lNewSelectedUser.UserId))
-                    {
-                        new TontinardYesNoMessageBox(String.Format("{0} est deja membre de la tontine. Vous pouvez juste modifier le montant de sa cotisation",
-                                                                    lNewSelectedUser.UserFullName), MessageType.Warning, MessageButtons.Ok)
-                        .ShowDialog();
-                        ResetValues();
-                        return;
-                    }
                     TontineParticipant lTontineParticipant = new TontineParticipant()
                     {
                         Amount = Decimal.Parse(tbxParticipantAmount.Text),

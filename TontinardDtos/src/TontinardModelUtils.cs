@@ -20,11 +20,11 @@ namespace TontinardDtos
         //Currency
         public const string CurrencyEuro = "Euro";
         public const string CurrencyFCFA = "FCFA";
-        public const string CurrenryUSD = "USD";
-        public const string CurrenyGBP = "GBP";
-        public const string CurrenyYuan = "Yuan";
-        public const string CurrenySAR = "SAR";
-        public const string CurrenyINR = "INR";
+        public const string CurrencyUSD = "USD";
+        public const string CurrencyGBP = "GBP";
+        public const string CurrencyYuan = "Yuan";
+        public const string CurrencySAR = "SAR";
+        public const string CurrencyINR = "INR";
 
         /// <summary>
         /// Keys are contract pack codes; values are their display names.
@@ -44,11 +44,11 @@ namespace TontinardDtos
         {
             {CurrencyEuro, "€" },
             {CurrencyFCFA, "FCFA" },
-            {CurrenryUSD, "$" },
-            {CurrenyGBP, "£" },
-            {CurrenyYuan, "元" },
-            {CurrenySAR, "SAR" },
-            {CurrenyINR, "₹" }
+            {CurrencyUSD, "$" },
+            {CurrencyGBP, "£" },
+            {CurrencyYuan, "元" },
+            {CurrencySAR, "SAR" },
+            {CurrencyINR, "₹" }
         };
 
         public const string CustomerTypStandart = "STD";

@@ -8,7 +8,7 @@ namespace TontinardDtos
     public class TontineRoundParticipantView
     {
         public virtual int TontineId { get; set; }
-        public virtual int TontineRountId { get; set; }
+        public virtual int TontineRoundId { get; set; }
         public virtual bool Contributed { get; set; }
         /// <summary>
         /// Yes/no text in French for the Contributed flag.
@@ -18,12 +18,12 @@ namespace TontinardDtos
         public virtual int UserId { get; set; }
         public virtual decimal Amount { get; set; }
         public virtual string UserFullName { get; set; }
-        public virtual string Currenry { get; set; }
+        public virtual string Currency { get; set; }
         public virtual string DateDisplay { get; set; }
         /// <summary>
-        /// Amount followed by Currenry with a space; a null currency leaves a trailing space.
+        /// Amount followed by Currency with a space; a null currency leaves a trailing space.
         /// </summary>
-        public virtual string AmountDisplay { get { return $"{Amount.ToString()} {Currenry}"; } }
+        public virtual string AmountDisplay { get { return $"{Amount.ToString()} {Currency}"; } }
     }
 
 }

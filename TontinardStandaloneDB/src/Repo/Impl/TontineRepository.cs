@@ -68,7 +68,7 @@ namespace TontinardStandaloneDB.Repo.Impl
                             // sanctions recorded by an earlier closing are left in place.
                             List<TontineRoundCashflow> previousCotisationCashflowOfRound = context.TontineRoundCashflows
                                                       .Where(cash => cash.TontineCashflowType == TontineCashflowType.COTISATION &&
-                                                       cash.TontineRoundId == setTontineRoundParticipantView.First().TontineRountId).ToList();
+                                                       cash.TontineRoundId == setTontineRoundParticipantView.First().TontineRoundId).ToList();
 
                             // Clearing earlier cotisations first lets a round be closed again: the
                             // new list replaces the previous contributions instead of adding to
@@ -85,7 +85,7 @@ namespace TontinardStandaloneDB.Repo.Impl
                                         Amount = entry.Amount,
                                         CreationDate = DateTime.Now,
                                         TontineCashflowType = TontineCashflowType.COTISATION,
-                                        TontineRoundId = entry.TontineRountId,
+                                        TontineRoundId = entry.TontineRoundId,
                                         TransationReason = TontineCashflowType.COTISATION.AsString(EnumFormat.Description),
                                         TransferTyp = TransferTyp.I,
                                         UserId = entry.UserId
@@ -564,14 +564,14 @@ namespace TontinardStandaloneDB.Repo.Impl
                             select new TontineRoundParticipantView
                             {
                                 TontineId = round.TontineId,
-                                TontineRountId = round.TontineRoundId,
+                                TontineRoundId = round.TontineRoundId,
                                 Contributed = context.TontineRoundCashflows.Any(cash => cash.TontineRoundId == round.TontineRoundId && cash.UserId == part.UserId && cash.TontineCashflowType == TontineCashflowType.COTISATION),
                                 TontineRoundCashflowId = context.TontineRoundCashflows.Where(cash => cash.TontineRoundId == round.TontineRoundId && cash.UserId == part.UserId && cash.TontineCashflowType == TontineCashflowType.COTISATION)
                                     .Select(cash => cash.TontineRoundCashflowId).FirstOrDefault(),
                                 UserId = part.UserId,
                                 Amount = part.Amount,
                                 UserFullName = user.Lastname + " " + user.Firstname,
-                                Currenry = cur.Description,
+                                Currency = cur.Description,
                                 DateDisplay = round.Day.ToString("dd/MM/yyyy")
                             }).ToList();
                 }

@@ -42,7 +42,7 @@ namespace TontinardStandaloneDB.CustomDbContext
                         context.SaveChanges();
                     }
 
-                    if (!context.Users.Any(u => u.Login == "superadmin"))
+                    if (!context.Users.Any(u => u.Login == TontinardModelUtils.SUPERADMIN_USER_LOGIN))
                     {
                         context.Users.Add(new User
                         {
@@ -50,9 +50,9 @@ namespace TontinardStandaloneDB.CustomDbContext
                             Firstname = "superadmin",
                             IsActiv = true,
                             Lastname = "superadmin",
-                            Login = "superadmin",
+                            Login = TontinardModelUtils.SUPERADMIN_USER_LOGIN,
                             PhoneNumer = "superadmin",
-                            Password = ModelUtils.MD5Hash("admin123")
+                            Password = ModelUtils.MD5Hash(TontinardModelUtils.SUPERADMIN_INITIAL_DUMMY_PASSWORD)
                         });
 
                         context.SaveChanges();
@@ -184,14 +184,14 @@ namespace TontinardStandaloneDB.CustomDbContext
                     {
                         foreach (var item in TontinardModelUtils.TontineTypeMapp)
                         {
-                            var TontineType = new TontineType
+                            var tontineType = new TontineType
                             {
                                 TontineTypeCode = item.Key,
                                 Description = item.Value
                             };
 
                             // Adding Entity to set
-                            context.TontineTypes.Add(TontineType);
+                            context.TontineTypes.Add(tontineType);
                             // Save the changes to the database
                             context.SaveChanges();
                         }

@@ -79,7 +79,7 @@ namespace TontinardStandaloneDB.Repo.Impl
                 });
                 db.SaveChanges();
 
-                if (db.CustomerTyps.Find(inCustomer.CustomerTypId).Code == "PAS")
+                if (db.CustomerTyps.Find(inCustomer.CustomerTypId).Code == TontinardModelUtils.CustomerTypPAS)
                 {
                     db.TransactionTyps.Add(new TransactionTyp
                     {
@@ -266,7 +266,7 @@ namespace TontinardStandaloneDB.Repo.Impl
         {
             using var factory = new ApplicationDbContextFactory();
             using var db = factory.CreateDbContext(args);
-            return db.Users.Any(entity => entity.Login == "superadmin");
+            return db.Users.Any(entity => entity.Login == TontinardModelUtils.SUPERADMIN_USER_LOGIN);
         }
 
         public GlobalAppConfiguration GetGlobalAppConfiguration()
@@ -370,7 +370,7 @@ namespace TontinardStandaloneDB.Repo.Impl
         {
             using var factory = new ApplicationDbContextFactory();
             using var db = factory.CreateDbContext(args);
-            return db.Users.Where(entry => entry.UserId > 0 && entry.Login != "superadmin").ToList();
+            return db.Users.Where(entry => entry.UserId > 0 && entry.Login != TontinardModelUtils.SUPERADMIN_USER_LOGIN).ToList();
         }
         public List<CustomerUser> GetCustomersByUser(int UserId)
         {
@@ -522,7 +522,7 @@ namespace TontinardStandaloneDB.Repo.Impl
 
         public UserRole GetUserRole(int customerId, int userId)
         {
-            if (customerId <= 0 && GetUserById(userId).Login == "superadmin")
+            if (customerId <= 0 && GetUserById(userId).Login == TontinardModelUtils.SUPERADMIN_USER_LOGIN)
                 return UserRole.SUPERADMIN;
 
             if (customerId <= 0)
@@ -535,7 +535,7 @@ namespace TontinardStandaloneDB.Repo.Impl
 
         public UserRole GetAdminOrSuperAdminForAnyGroup(int userId)
         {
-            if (GetUserById(userId).Login == "superadmin")
+            if (GetUserById(userId).Login == TontinardModelUtils.SUPERADMIN_USER_LOGIN)
                 return UserRole.SUPERADMIN;
 
             using var factory = new ApplicationDbContextFactory();
@@ -608,8 +608,8 @@ namespace TontinardStandaloneDB.Repo.Impl
             using var factory = new ApplicationDbContextFactory();
             using var db = factory.CreateDbContext(args);
             var user = db.Users.FirstOrDefault(entity => entity.UserId == UserId);
-            if (user.Login == "superadmin")
-                return user.Password == ModelUtils.MD5Hash("admin123");
+            if (user.Login == TontinardModelUtils.SUPERADMIN_USER_LOGIN)
+                return user.Password == ModelUtils.MD5Hash(TontinardModelUtils.SUPERADMIN_INITIAL_DUMMY_PASSWORD);
 
             return user.Password == ModelUtils.MD5Hash("000000");
         }

@@ -164,10 +164,10 @@ namespace TontinardStandaloneDB.Repo.Impl
             {
                 using (var dbContext = dbContextfactory.CreateDbContext(args))
                 {
-                    // A TransferTyp of 1 counts as income and any other value as expense. For
-                    // example, entries of 100 with type 1 and 30 with type 2 give a balance of 70.
+                    // A TransferTyp of I counts as income and any other value as expense. For
+                    // example, entries of 100 with type I and 30 with type O give a balance of 70.
                     // A customer with no entries gives 0.
-                    return dbContext.CashflowPublicAssociations.Where(cash => cash.CustomerId == CustomerId).Sum(c => ((int)c.TransferTyp == 1 ? c.Amount : -1 * c.Amount));
+                    return dbContext.CashflowPublicAssociations.Where(cash => cash.CustomerId == CustomerId).Sum(c => (c.TransferTyp == TransferTyp.I ? c.Amount : -1 * c.Amount));
                 }
             }
         }
@@ -189,7 +189,7 @@ namespace TontinardStandaloneDB.Repo.Impl
                             {
                                 Name = fondCash.Key.Name,
                                 Currency = fondCash.Key.Description,
-                                TotalAmount = fondCash.Sum(c => (int)c.TransferTyp == 1 ? c.Amount : -1 * c.Amount)
+                                TotalAmount = fondCash.Sum(c => c.TransferTyp == TransferTyp.I ? c.Amount : -1 * c.Amount)
                             }).ToList();
                 }
             }
@@ -213,7 +213,7 @@ namespace TontinardStandaloneDB.Repo.Impl
                                 Year = monthCash.Key.Year,
                                 Month = monthCash.Key.Month,
                                 Currency = monthCash.Key.Description,
-                                TotalAmount = monthCash.Sum(c => (int)c.TransferTyp == 1 ? c.Amount : -1 * c.Amount)
+                                TotalAmount = monthCash.Sum(c => c.TransferTyp == TransferTyp.I ? c.Amount : -1 * c.Amount)
                             }).Take(max).ToList().OrderBy(m => m.Year).ThenBy(m => m.Month).ToList();
                 }
             }
@@ -348,9 +348,9 @@ namespace TontinardStandaloneDB.Repo.Impl
                 using (var dbContext = dbContextfactory.CreateDbContext(args))
                 {
                     // Only entries whose cash-flow group is the system membership-fee group count
-                    // toward this balance, signed the same way as the overall balance: 1 adds,
+                    // toward this balance, signed the same way as the overall balance: I adds,
                     // anything else subtracts.
-                    return dbContext.CashflowPublicAssociations.Where(cash => cash.CalanderYearId == CalanderYearId).Join(dbContext.CashflowGroups, cash => cash.CashflowGroupId, fond => fond.CashflowGroupId, (cash, fond) => new { cash, fond }).Where(h => h.fond.IsSystemMemberFees).Select(h => h.cash).Sum(c => ((int)c.TransferTyp == 1 ? c.Amount : -1 * c.Amount));
+                    return dbContext.CashflowPublicAssociations.Where(cash => cash.CalanderYearId == CalanderYearId).Join(dbContext.CashflowGroups, cash => cash.CashflowGroupId, fond => fond.CashflowGroupId, (cash, fond) => new { cash, fond }).Where(h => h.fond.IsSystemMemberFees).Select(h => h.cash).Sum(c => (c.TransferTyp == TransferTyp.I ? c.Amount : -1 * c.Amount));
                 }
             }
         }
@@ -385,7 +385,7 @@ namespace TontinardStandaloneDB.Repo.Impl
                             else if (!calanderYear.IsCurrent && calanderYear.CalanderYearId == currentCalanderYear.CalanderYearId)
                             {
                                 calanderYear.IsCurrent = true;
-                            };
+                            }
                             dbContext.CalanderYears.Update(calanderYear);
                             dbContext.SaveChanges();
                             transaction.Commit();

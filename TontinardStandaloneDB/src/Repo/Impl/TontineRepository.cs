@@ -32,9 +32,9 @@ namespace TontinardStandaloneDB.Repo.Impl
 
         public int GetCurrentCalanderYearId(int TontineId)
         {
-            using (ApplicationDbContextFactory _context = new ApplicationDbContextFactory())
+            using (ApplicationDbContextFactory factory = new ApplicationDbContextFactory())
             {
-                using (TontinardSQLiteDBContext context = _context.CreateDbContext(args))
+                using (TontinardSQLiteDBContext context = factory.CreateDbContext(args))
                 {
                     // Yields 0 when the tontine is missing or its customer has no calendar year
                     // marked current. If several are marked current, the first one found is used.
@@ -53,9 +53,9 @@ namespace TontinardStandaloneDB.Repo.Impl
             // stored on every sanction.
             int currentCalanderYearId = GetCurrentCalanderYearId(setTontineRoundParticipantView.FirstOrDefault().TontineId);
 
-            using (ApplicationDbContextFactory _context = new ApplicationDbContextFactory())
+            using (ApplicationDbContextFactory factory = new ApplicationDbContextFactory())
             {
-                using (TontinardSQLiteDBContext context = _context.CreateDbContext(args))
+                using (TontinardSQLiteDBContext context = factory.CreateDbContext(args))
                 {
                     using (var transaction = context.Database.BeginTransaction())
                     {
@@ -150,9 +150,9 @@ namespace TontinardStandaloneDB.Repo.Impl
 
         public void CreateTontine(Tontine tontine)
         {
-            using (ApplicationDbContextFactory _context = new ApplicationDbContextFactory())
+            using (ApplicationDbContextFactory factory = new ApplicationDbContextFactory())
             {
-                using (TontinardSQLiteDBContext context = _context.CreateDbContext(args))
+                using (TontinardSQLiteDBContext context = factory.CreateDbContext(args))
                 {
                     using (var transaction = context.Database.BeginTransaction())
                     {
@@ -187,38 +187,37 @@ namespace TontinardStandaloneDB.Repo.Impl
                                 // Member i meets at an offset of i periods from StartDate. For
                                 // example, with weekly frequency the third member (i = 2) meets 14
                                 // days after the start.
-                                int tmp = i;
-                                DateTime dateTmp = tontine.StartDate;
+                                DateTime roundDay = tontine.StartDate;
                                 // An unrecognised frequency code leaves every round on StartDate.
                                 switch (frequencyCode)
                                 {
-                                    case "D":
-                                        dateTmp = tontine.StartDate.AddDays(tmp);
+                                    case TontinardModelUtils.FrequencyD:
+                                        roundDay = tontine.StartDate.AddDays(i);
                                         break;
-                                    case "W":
-                                        dateTmp = tontine.StartDate.AddDays(tmp * 7);
+                                    case TontinardModelUtils.FrequencyW:
+                                        roundDay = tontine.StartDate.AddDays(i * 7);
                                         break;
-                                    case "M":
+                                    case TontinardModelUtils.FrequencyM:
                                         // AddMonths clamps to the end of a shorter month, so a
                                         // start on the 31st gives the last day of each shorter
                                         // month.
-                                        dateTmp = tontine.StartDate.AddMonths(tmp);
+                                        roundDay = tontine.StartDate.AddMonths(i);
                                         break;
-                                    case "Y":
-                                        dateTmp = tontine.StartDate.AddYears(tmp);
+                                    case TontinardModelUtils.FrequencyY:
+                                        roundDay = tontine.StartDate.AddYears(i);
                                         break;
                                 }
                                 string name = string.Format("{0} {1}", currentUser.Lastname, currentUser.Firstname);
                                 context.TontineRounds.Add(new TontineRound
                                 {
                                     TontineId = tontine.TontineId,
-                                    Day = dateTmp,
+                                    Day = roundDay,
                                     TimeOfDay = new TimeSpan(15, 0, 0),
                                     Done = false,
                                     Location = string.Format("Chez {0}", name),
                                     Receiver = name,
-                                    TontineRoundWinners = (tontineCode == "CL") ? name : "",
-                                    ReceiverMemberShipId = (tontineCode == "CL") ? currentUser.UserId : 0
+                                    TontineRoundWinners = (tontineCode == TontinardModelUtils.TontineTypeCL) ? name : "",
+                                    ReceiverMemberShipId = (tontineCode == TontinardModelUtils.TontineTypeCL) ? currentUser.UserId : 0
                                 });
                                 context.SaveChanges();
                             }
@@ -237,9 +236,9 @@ namespace TontinardStandaloneDB.Repo.Impl
 
         public void CreateTontineParticipant(TontineParticipant inTontineParticipant)
         {
-            using (ApplicationDbContextFactory _context = new ApplicationDbContextFactory())
+            using (ApplicationDbContextFactory factory = new ApplicationDbContextFactory())
             {
-                using (TontinardSQLiteDBContext context = _context.CreateDbContext(args))
+                using (TontinardSQLiteDBContext context = factory.CreateDbContext(args))
                 {
                     // Marking the entity Added makes EF insert it as given, together with any key
                     // value already set on it.
@@ -252,9 +251,9 @@ namespace TontinardStandaloneDB.Repo.Impl
 
         public void CreateTontineRound(TontineRound inTontineRound)
         {
-            using (ApplicationDbContextFactory _context = new ApplicationDbContextFactory())
+            using (ApplicationDbContextFactory factory = new ApplicationDbContextFactory())
             {
-                using (TontinardSQLiteDBContext context = _context.CreateDbContext(args))
+                using (TontinardSQLiteDBContext context = factory.CreateDbContext(args))
                 {
                     context.Entry(inTontineRound).State = EntityState.Added;
                     context.SaveChanges();
@@ -264,9 +263,9 @@ namespace TontinardStandaloneDB.Repo.Impl
         }
         public void CreateTontineRoundCashflow(TontineRoundCashflow inTontineRoundCashflow)
         {
-            using (ApplicationDbContextFactory _context = new ApplicationDbContextFactory())
+            using (ApplicationDbContextFactory factory = new ApplicationDbContextFactory())
             {
-                using (TontinardSQLiteDBContext context = _context.CreateDbContext(args))
+                using (TontinardSQLiteDBContext context = factory.CreateDbContext(args))
                 {
                     context.Entry(inTontineRoundCashflow).State = EntityState.Added;
                     context.SaveChanges();
@@ -281,9 +280,9 @@ namespace TontinardStandaloneDB.Repo.Impl
         /// </summary>
         public void DeleteTontine(int TontineId)
         {
-            using (ApplicationDbContextFactory _context = new ApplicationDbContextFactory())
+            using (ApplicationDbContextFactory factory = new ApplicationDbContextFactory())
             {
-                using (TontinardSQLiteDBContext context = _context.CreateDbContext(args))
+                using (TontinardSQLiteDBContext context = factory.CreateDbContext(args))
                 {
                     using (var transaction = context.Database.BeginTransaction())
                     {
@@ -297,21 +296,21 @@ namespace TontinardStandaloneDB.Repo.Impl
                             context.Sanctions.RemoveRange(sanctions);
                             context.SaveChanges();
 
-                            var tonByMem = context.TontineParticipants.Where(entry => entry.TontineId == TontineId).ToList();
-                            context.TontineParticipants.RemoveRange(tonByMem);
+                            var participants = context.TontineParticipants.Where(entry => entry.TontineId == TontineId).ToList();
+                            context.TontineParticipants.RemoveRange(participants);
                             context.SaveChanges();
 
-                            var tonByStart = context.TontineRounds.Where(entry => entry.TontineId == TontineId).ToList();
+                            var rounds = context.TontineRounds.Where(entry => entry.TontineId == TontineId).ToList();
 
-                            foreach (var entry in tonByStart)
+                            foreach (var entry in rounds)
                             {
                                 // Round cashflows are keyed by round rather than by tontine, so
                                 // they are collected round by round.
-                                var tonByCash = context.TontineRoundCashflows.Where(round => round.TontineRoundId == entry.TontineRoundId).ToList();
-                                context.TontineRoundCashflows.RemoveRange(tonByCash);
+                                var roundCashflows = context.TontineRoundCashflows.Where(round => round.TontineRoundId == entry.TontineRoundId).ToList();
+                                context.TontineRoundCashflows.RemoveRange(roundCashflows);
                                 context.SaveChanges();
                             }
-                            context.TontineRounds.RemoveRange(tonByStart);
+                            context.TontineRounds.RemoveRange(rounds);
                             context.SaveChanges();
 
                             // The tontine id must exist. When no row is found, Remove receives
@@ -334,9 +333,9 @@ namespace TontinardStandaloneDB.Repo.Impl
 
         public void DeleteTontineParticipant(int TontineParticipantId)
         {
-            using (ApplicationDbContextFactory _context = new ApplicationDbContextFactory())
+            using (ApplicationDbContextFactory factory = new ApplicationDbContextFactory())
             {
-                using (TontinardSQLiteDBContext context = _context.CreateDbContext(args))
+                using (TontinardSQLiteDBContext context = factory.CreateDbContext(args))
                 {
                     // The id must exist. When it does not, Find returns null and Remove throws.
                     TontineParticipant tontineParticipant = context.TontineParticipants.Find(TontineParticipantId);
@@ -349,9 +348,9 @@ namespace TontinardStandaloneDB.Repo.Impl
 
         public void DeleteTontineRound(int inTontineRoundId)
         {
-            using (ApplicationDbContextFactory _context = new ApplicationDbContextFactory())
+            using (ApplicationDbContextFactory factory = new ApplicationDbContextFactory())
             {
-                using (TontinardSQLiteDBContext context = _context.CreateDbContext(args))
+                using (TontinardSQLiteDBContext context = factory.CreateDbContext(args))
                 {
                     TontineRound tontineRound = context.TontineRounds.Find(inTontineRoundId);
 
@@ -372,9 +371,9 @@ namespace TontinardStandaloneDB.Repo.Impl
 
         public void DeleteTontineRoundCashflow(int inTontineRoundCashflowId)
         {
-            using (ApplicationDbContextFactory _context = new ApplicationDbContextFactory())
+            using (ApplicationDbContextFactory factory = new ApplicationDbContextFactory())
             {
-                using (TontinardSQLiteDBContext context = _context.CreateDbContext(args))
+                using (TontinardSQLiteDBContext context = factory.CreateDbContext(args))
                 {
                     TontineRoundCashflow tontineRoundCashflow = context.TontineRoundCashflows.Find(inTontineRoundCashflowId);
 
@@ -393,9 +392,9 @@ namespace TontinardStandaloneDB.Repo.Impl
 
         public bool ExistsTontineTransaction(int TontineId)
         {
-            using (ApplicationDbContextFactory _context = new ApplicationDbContextFactory())
+            using (ApplicationDbContextFactory factory = new ApplicationDbContextFactory())
             {
-                using (TontinardSQLiteDBContext context = _context.CreateDbContext(args))
+                using (TontinardSQLiteDBContext context = factory.CreateDbContext(args))
                 {
                     // Reports whether at least one round cashflow exists for the tontine.
                     // Sanctions and other cashflows are not counted.
@@ -410,9 +409,9 @@ namespace TontinardStandaloneDB.Repo.Impl
 
         public List<Frequency> GetFrequencies()
         {
-            using (ApplicationDbContextFactory _context = new ApplicationDbContextFactory())
+            using (ApplicationDbContextFactory factory = new ApplicationDbContextFactory())
             {
-                using (TontinardSQLiteDBContext context = _context.CreateDbContext(args))
+                using (TontinardSQLiteDBContext context = factory.CreateDbContext(args))
                 {
                     // Only rows with a positive id are returned.
                     return context.Frequencies.Where(entry => entry.FrequencyId > 0).ToList();
@@ -422,9 +421,9 @@ namespace TontinardStandaloneDB.Repo.Impl
 
         public Tontine GetTontineById(int TontineId)
         {
-            using (ApplicationDbContextFactory _context = new ApplicationDbContextFactory())
+            using (ApplicationDbContextFactory factory = new ApplicationDbContextFactory())
             {
-                using (TontinardSQLiteDBContext context = _context.CreateDbContext(args))
+                using (TontinardSQLiteDBContext context = factory.CreateDbContext(args))
                 {
                     return context.Tontines.Find(TontineId);
                 }
@@ -433,9 +432,9 @@ namespace TontinardStandaloneDB.Repo.Impl
 
         public TontineRound GetTontineRoundById(int TontineRoundId)
         {
-            using (ApplicationDbContextFactory _context = new ApplicationDbContextFactory())
+            using (ApplicationDbContextFactory factory = new ApplicationDbContextFactory())
             {
-                using (TontinardSQLiteDBContext context = _context.CreateDbContext(args))
+                using (TontinardSQLiteDBContext context = factory.CreateDbContext(args))
                 {
                     // Returns null when no round has this id.
                     return context.TontineRounds.FirstOrDefault(round => round.TontineRoundId == TontineRoundId);
@@ -445,9 +444,9 @@ namespace TontinardStandaloneDB.Repo.Impl
 
         public List<TontineRoundCashflow> GetTontineRoundCashflows(int TontineRoundId)
         {
-            using (ApplicationDbContextFactory _context = new ApplicationDbContextFactory())
+            using (ApplicationDbContextFactory factory = new ApplicationDbContextFactory())
             {
-                using (TontinardSQLiteDBContext context = _context.CreateDbContext(args))
+                using (TontinardSQLiteDBContext context = factory.CreateDbContext(args))
                 {
                     return context.TontineRoundCashflows.Where(entry => entry.TontineRoundId == TontineRoundId).ToList();
                 }
@@ -456,9 +455,9 @@ namespace TontinardStandaloneDB.Repo.Impl
 
         public List<TontineRound> GetTontineRounds(int TontineId)
         {
-            using (ApplicationDbContextFactory _context = new ApplicationDbContextFactory())
+            using (ApplicationDbContextFactory factory = new ApplicationDbContextFactory())
             {
-                using (TontinardSQLiteDBContext context = _context.CreateDbContext(args))
+                using (TontinardSQLiteDBContext context = factory.CreateDbContext(args))
                 {
                     return context.TontineRounds.Where(entry => entry.TontineId == TontineId).ToList();
                 }
@@ -467,9 +466,9 @@ namespace TontinardStandaloneDB.Repo.Impl
 
         public List<Tontine> GetTontines(int CustomerId)
         {
-            using (ApplicationDbContextFactory _context = new ApplicationDbContextFactory())
+            using (ApplicationDbContextFactory factory = new ApplicationDbContextFactory())
             {
-                using (TontinardSQLiteDBContext context = _context.CreateDbContext(args))
+                using (TontinardSQLiteDBContext context = factory.CreateDbContext(args))
                 {
                     return context.Tontines.Where(entry => entry.CustomerId == CustomerId).ToList();
                 }
@@ -478,9 +477,9 @@ namespace TontinardStandaloneDB.Repo.Impl
 
         public decimal GetTontineSoldOfSanctionPay(int TontineId)
         {
-            using (ApplicationDbContextFactory _context = new ApplicationDbContextFactory())
+            using (ApplicationDbContextFactory factory = new ApplicationDbContextFactory())
             {
-                using (TontinardSQLiteDBContext context = _context.CreateDbContext(args))
+                using (TontinardSQLiteDBContext context = factory.CreateDbContext(args))
                 {
                     // Sums the Cashflows rows linked to this tontine. The inner join keeps only
                     // rows whose tontine still exists, and a non-positive id matches nothing.
@@ -494,9 +493,9 @@ namespace TontinardStandaloneDB.Repo.Impl
 
         public decimal GetTontineSoldAmount(int TontineId)
         {
-            using (ApplicationDbContextFactory _context = new ApplicationDbContextFactory())
+            using (ApplicationDbContextFactory factory = new ApplicationDbContextFactory())
             {
-                using (TontinardSQLiteDBContext context = _context.CreateDbContext(args))
+                using (TontinardSQLiteDBContext context = factory.CreateDbContext(args))
                 {
                     // Cash of the tontine: its round cashflows, TransferTyp I adds, O subtracts.
                     return (from cash in context.TontineRoundCashflows
@@ -509,9 +508,9 @@ namespace TontinardStandaloneDB.Repo.Impl
 
         public decimal GetTontineSoldOfInterestAmount(int TontineId)
         {
-            using (ApplicationDbContextFactory _context = new ApplicationDbContextFactory())
+            using (ApplicationDbContextFactory factory = new ApplicationDbContextFactory())
             {
-                using (TontinardSQLiteDBContext context = _context.CreateDbContext(args))
+                using (TontinardSQLiteDBContext context = factory.CreateDbContext(args))
                 {
                     return (from cash in context.TontineRoundCashflows
                             join round in context.TontineRounds on cash.TontineRoundId equals round.TontineRoundId
@@ -523,9 +522,9 @@ namespace TontinardStandaloneDB.Repo.Impl
 
         public List<TontineParticipant> GetTontineParticipants(int TontineId)
         {
-            using (ApplicationDbContextFactory _context = new ApplicationDbContextFactory())
+            using (ApplicationDbContextFactory factory = new ApplicationDbContextFactory())
             {
-                using (TontinardSQLiteDBContext context = _context.CreateDbContext(args))
+                using (TontinardSQLiteDBContext context = factory.CreateDbContext(args))
                 {
                     return (from part in context.TontineParticipants
                             join user in context.Users on part.UserId equals user.UserId
@@ -548,9 +547,9 @@ namespace TontinardStandaloneDB.Repo.Impl
 
         public List<TontineRoundParticipantView> GetTontineRoundParticipantView(int TontineRoundId)
         {
-            using (ApplicationDbContextFactory _context = new ApplicationDbContextFactory())
+            using (ApplicationDbContextFactory factory = new ApplicationDbContextFactory())
             {
-                using (TontinardSQLiteDBContext context = _context.CreateDbContext(args))
+                using (TontinardSQLiteDBContext context = factory.CreateDbContext(args))
                 {
                     // One row per participant of the round's tontine; Contributed when the round
                     // holds a cotisation of that member.
@@ -580,9 +579,9 @@ namespace TontinardStandaloneDB.Repo.Impl
 
         public List<TontineCashflowRoundsView> GetTontineCashflowRoundsView(int TontineId)
         {
-            using (ApplicationDbContextFactory _context = new ApplicationDbContextFactory())
+            using (ApplicationDbContextFactory factory = new ApplicationDbContextFactory())
             {
-                using (TontinardSQLiteDBContext context = _context.CreateDbContext(args))
+                using (TontinardSQLiteDBContext context = factory.CreateDbContext(args))
                 {
                     // The rounds held so far (done or with cashflows): cotisations received,
                     // interest, what all participants owed and who did not pay.
@@ -621,9 +620,9 @@ namespace TontinardStandaloneDB.Repo.Impl
 
         public List<TontineWinnersView> GetTontineWinnersView(int TontineId)
         {
-            using (ApplicationDbContextFactory _context = new ApplicationDbContextFactory())
+            using (ApplicationDbContextFactory factory = new ApplicationDbContextFactory())
             {
-                using (TontinardSQLiteDBContext context = _context.CreateDbContext(args))
+                using (TontinardSQLiteDBContext context = factory.CreateDbContext(args))
                 {
                     // One row per payout (beneficiary or buyer) with the interest that member paid
                     // in the same round.
@@ -650,9 +649,9 @@ namespace TontinardStandaloneDB.Repo.Impl
 
         public List<TontineType> GetTontineTypes()
         {
-            using (ApplicationDbContextFactory _context = new ApplicationDbContextFactory())
+            using (ApplicationDbContextFactory factory = new ApplicationDbContextFactory())
             {
-                using (TontinardSQLiteDBContext context = _context.CreateDbContext(args))
+                using (TontinardSQLiteDBContext context = factory.CreateDbContext(args))
                 {
                     // Only rows with a positive id are returned.
                     return context.TontineTypes.Where(entry => entry.TontineTypeId > 0).ToList();
@@ -662,15 +661,15 @@ namespace TontinardStandaloneDB.Repo.Impl
 
         public bool IsStandartTontine(int TontineId)
         {
-            using (ApplicationDbContextFactory _context = new ApplicationDbContextFactory())
+            using (ApplicationDbContextFactory factory = new ApplicationDbContextFactory())
             {
-                using (TontinardSQLiteDBContext context = _context.CreateDbContext(args))
+                using (TontinardSQLiteDBContext context = factory.CreateDbContext(args))
                 {
-                    // "CL" is the type code treated as standard, the same code CreateTontine uses
+                    // TontineTypeCL is the type code treated as standard, the same code CreateTontine uses
                     // to assign fixed winners.
                     return (from ton in context.Tontines
                             join typ in context.TontineTypes on ton.TontineTypeId equals typ.TontineTypeId
-                            where ton.TontineId == TontineId && typ.TontineTypeCode == "CL"
+                            where ton.TontineId == TontineId && typ.TontineTypeCode == TontinardModelUtils.TontineTypeCL
                             select typ).Any();
                 }
             }
@@ -678,9 +677,9 @@ namespace TontinardStandaloneDB.Repo.Impl
 
         public void UpdateTontine(Tontine inTontine)
         {
-            using (ApplicationDbContextFactory _context = new ApplicationDbContextFactory())
+            using (ApplicationDbContextFactory factory = new ApplicationDbContextFactory())
             {
-                using (TontinardSQLiteDBContext context = _context.CreateDbContext(args))
+                using (TontinardSQLiteDBContext context = factory.CreateDbContext(args))
                 {
                     // Setting the state to Modified writes every mapped column from the supplied
                     // object, so fields left unset overwrite the stored values.
@@ -692,9 +691,9 @@ namespace TontinardStandaloneDB.Repo.Impl
 
         public void UpdateTontineParticipant(TontineParticipant inTontineParticipant)
         {
-            using (ApplicationDbContextFactory _context = new ApplicationDbContextFactory())
+            using (ApplicationDbContextFactory factory = new ApplicationDbContextFactory())
             {
-                using (TontinardSQLiteDBContext context = _context.CreateDbContext(args))
+                using (TontinardSQLiteDBContext context = factory.CreateDbContext(args))
                 {
                     context.Entry(inTontineParticipant).State = EntityState.Modified;
                     context.SaveChanges();
@@ -704,9 +703,9 @@ namespace TontinardStandaloneDB.Repo.Impl
 
         public void UpdateTontineRound(TontineRound inTontineRound)
         {
-            using (ApplicationDbContextFactory _context = new ApplicationDbContextFactory())
+            using (ApplicationDbContextFactory factory = new ApplicationDbContextFactory())
             {
-                using (TontinardSQLiteDBContext context = _context.CreateDbContext(args))
+                using (TontinardSQLiteDBContext context = factory.CreateDbContext(args))
                 {
                     // The Done check is a query that does not load the stored row, so Update can
                     // still attach the supplied instance without a tracking conflict. Rounds

@@ -7,7 +7,7 @@ using TontinardStandaloneDB.Repo.Interface;
 using TontinardStandaloneDB.CustomDbContext;
 
 namespace TontinardStandaloneDB.Repo.Impl {
-   public partial class CashflowRepository : ICashflowRepository
+   public class CashflowRepository : ICashflowRepository
     {
         readonly string[] args;
         /// <summary>
@@ -131,13 +131,13 @@ namespace TontinardStandaloneDB.Repo.Impl {
                     try
                     {
                         // Throws if no cashflow has this id.
-                        Cashflow Cashflow = ctx.Cashflows.FirstOrDefault(entry => entry.CashflowId == CashflowId);
+                        Cashflow cashflow = ctx.Cashflows.FirstOrDefault(entry => entry.CashflowId == CashflowId);
 
                         // Deleting the Out cashflow of a loan also removes every cashflow pointing
                         // to that loan and then the loan itself. Each step is saved in turn, so
                         // the loan row is gone before its own cashflow is removed. Deleting an In
                         // payment of a sanction or a loan takes it back from that sanction or loan.
-                        if(Cashflow.TransferTyp == TransferTyp.O)
+                        if(cashflow.TransferTyp == TransferTyp.O)
                         {
                             Loan loan = ctx.Loans.FirstOrDefault(entry => entry.CashflowId == CashflowId);
                             if(loan != null && loan.LoanId > 0)
@@ -151,21 +151,21 @@ namespace TontinardStandaloneDB.Repo.Impl {
                                 ctx.SaveChanges();
                             }
                         }
-                        else if (Cashflow.SanctionId > 0)
+                        else if (cashflow.SanctionId > 0)
                         {
-                            Sanction sanction = ctx.Sanctions.Find(Cashflow.SanctionId);
-                            sanction.AmountRefunded -= Cashflow.Amount;
+                            Sanction sanction = ctx.Sanctions.Find(cashflow.SanctionId);
+                            sanction.AmountRefunded -= cashflow.Amount;
                             sanction.IsPaymentCompleted = false;
                             sanction.IsActiv = true;
                             ctx.SaveChanges();
                         }
-                        else if (Cashflow.LoanId > 0)
+                        else if (cashflow.LoanId > 0)
                         {
-                            ctx.Loans.Find(Cashflow.LoanId).RepaymentComplete = false;
+                            ctx.Loans.Find(cashflow.LoanId).RepaymentComplete = false;
                             ctx.SaveChanges();
                         }
 
-                        ctx.Cashflows.Remove(Cashflow);
+                        ctx.Cashflows.Remove(cashflow);
                         ctx.SaveChanges();
                         transaction.Commit();
                     }
@@ -234,7 +234,7 @@ namespace TontinardStandaloneDB.Repo.Impl {
             using (ApplicationDbContextFactory factory = new ApplicationDbContextFactory())
             using (TontinardSQLiteDBContext ctx = factory.CreateDbContext(args))
             {
-                Sanction sanction = ctx.Sanctions.FirstOrDefault(entry => entry.SanctionId == SanctionId && entry.AmountRefunded <= 0); ;
+                Sanction sanction = ctx.Sanctions.FirstOrDefault(entry => entry.SanctionId == SanctionId && entry.AmountRefunded <= 0);
                 ctx.Entry<Sanction>(sanction).State = EntityState.Deleted;
                 ctx.SaveChanges();
             }
@@ -369,9 +369,9 @@ namespace TontinardStandaloneDB.Repo.Impl {
                             // loans add up their cashflows instead. For example, with 50 of 100
                             // refunded, a payment of 30 gives 80. The sanction stays open and
                             // active.
-                            decimal sanctionAmount = sanction.AmountRefunded + cashflow.Amount;
+                            decimal amountRefunded = sanction.AmountRefunded + cashflow.Amount;
 
-                            if (sanctionAmount <= sanction.Amount)
+                            if (amountRefunded <= sanction.Amount)
                             {
                                 if (cashflow.CalanderYearId <= 0)
                                 {
@@ -384,10 +384,10 @@ namespace TontinardStandaloneDB.Repo.Impl {
                                 ctx.SaveChanges();
 
                                 sanction.ModificationDate = DateTime.Now;
-                                sanction.IsPaymentCompleted = sanctionAmount >= sanction.Amount;
+                                sanction.IsPaymentCompleted = amountRefunded >= sanction.Amount;
                                 // A fully paid sanction is no longer active.
-                                sanction.IsActiv = sanctionAmount < sanction.Amount;
-                                sanction.AmountRefunded = sanctionAmount;
+                                sanction.IsActiv = amountRefunded < sanction.Amount;
+                                sanction.AmountRefunded = amountRefunded;
                                 ctx.Sanctions.Update(sanction);
                                 ctx.SaveChanges();
                             }
@@ -642,7 +642,7 @@ namespace TontinardStandaloneDB.Repo.Impl {
         public void PerformCalanderYearEnReport(int CustId, int CalanderYearId, string modifiedBy, List<EndReportData> endReportData)
         {
             List<LoanView> loanList = GetLoan(CustId, true);
-            List<SanctionView> sactionList = GetSanction(CustId);
+            List<SanctionView> sanctionList = GetSanction(CustId);
 
             using (ApplicationDbContextFactory factory = new ApplicationDbContextFactory())
             using (TontinardSQLiteDBContext ctx = factory.CreateDbContext(args))
@@ -658,7 +658,6 @@ namespace TontinardStandaloneDB.Repo.Impl {
                             currentCalanderYear.EndDate = DateTime.Now.Date;
                             currentCalanderYear.IsCurrent = false;
                             currentCalanderYear.IsClose = true;
-                            currentCalanderYear.IsCurrent = false;
                             ctx.CalanderYears.Update(currentCalanderYear);
                             ctx.SaveChanges();
                         }
@@ -679,7 +678,6 @@ namespace TontinardStandaloneDB.Repo.Impl {
                             IsCurrent = true
                         };
 
-                        cal.IsCurrent = true;
                         ctx.CalanderYears.Add(cal);
                         ctx.SaveChanges();
 
@@ -687,15 +685,15 @@ namespace TontinardStandaloneDB.Repo.Impl {
                         // ToCashflowGroupId for UserId, so every entry adds two cashflows of the
                         // same amount. Both cashflows are booked to the year being closed, not to
                         // the new one.
-                        foreach (EndReportData loan in endReportData)
+                        foreach (EndReportData earning in endReportData)
                         {
                             //retrait gain des prêts 
                             Cashflow loanretrait = new Cashflow()
                             {
-                                Amount = loan.EarningAmount,
+                                Amount = earning.EarningAmount,
                                 CalanderYearId = currentCalanderYear.CalanderYearId,
                                 CashFlowDate = DateTime.Now,
-                                CashflowGroupId = loan.FromCashflowGroupId,
+                                CashflowGroupId = earning.FromCashflowGroupId,
                                 CreatedBy = modifiedBy,
                                 Comment = "Retrait dû au rapport annuel",
                                 CustomerId = CustId,
@@ -709,10 +707,10 @@ namespace TontinardStandaloneDB.Repo.Impl {
                             //Versement du gain  
                             Cashflow loanEarningCashflow = new Cashflow()
                             {
-                                Amount = loan.EarningAmount,
+                                Amount = earning.EarningAmount,
                                 CalanderYearId = currentCalanderYear.CalanderYearId,
                                 CashFlowDate = DateTime.Now,
-                                CashflowGroupId = loan.ToCashflowGroupId,
+                                CashflowGroupId = earning.ToCashflowGroupId,
                                 CreatedBy = modifiedBy,
                                 Comment = "Versement du gain annuel sur les prêts",
                                 CustomerId = CustId,
@@ -721,7 +719,7 @@ namespace TontinardStandaloneDB.Repo.Impl {
                                 ModifiedBy = modifiedBy,
                                 TransationReason = "Versement du gain annuel sur les prêts",
                                 TransferTyp = TransferTyp.I,
-                                UserId = loan.UserId
+                                UserId = earning.UserId
                             };
 
                             ctx.Cashflows.Add(loanretrait);
@@ -736,7 +734,7 @@ namespace TontinardStandaloneDB.Repo.Impl {
                         // carried into the new year, together with every cashflow tied to them.
                         // This keeps their later payments and checks in the current year. Both
                         // lists were read before the year was closed, outside this transaction.
-                        foreach (SanctionView sanc in sactionList)
+                        foreach (SanctionView sanc in sanctionList)
                         {
                             sanc.CalanderYearId = cal.CalanderYearId;
                             ctx.Sanctions.Update(sanc);

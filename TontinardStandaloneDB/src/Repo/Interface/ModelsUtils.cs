@@ -9,9 +9,9 @@ namespace TontinardStandaloneDB.Repo.Interface
     {
         public static string MD5Hash(string text)
         {
-            MD5CryptoServiceProvider x = new MD5CryptoServiceProvider();
-            x.ComputeHash(Encoding.ASCII.GetBytes(text));
-            var hashArray = x.Hash;
+            MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
+            md5.ComputeHash(Encoding.ASCII.GetBytes(text));
+            var hashArray = md5.Hash;
             var sb = new StringBuilder();
             for (var i = 0; i < hashArray.Length; i++)
             {

@@ -153,8 +153,8 @@ namespace TtnReport.Impl
                 var localReportParameters = new List<ReportParameter>();
                 localReportParameters.Add(new ReportParameter("CustomerName", customer.CustomerName));
                 var title = "Rapport de comptabilié du {0}";
-                var tao = string.Format(title, DateTime.Now.Date.ToString("dd/MM/yyyy"));
-                localReportParameters.Add(new ReportParameter("ReportTitleWithDate", tao));
+                var reportTitle = string.Format(title, DateTime.Now.Date.ToString("dd/MM/yyyy"));
+                localReportParameters.Add(new ReportParameter("ReportTitleWithDate", reportTitle));
                 // Also stored in the field so the balance stays on the instance after the report
                 // is built.
                 _groupSold = string.Format("{0} {1}", _publicAssociationRepository.GetAssociationSold(_CustomerId), _currency);
@@ -232,8 +232,8 @@ namespace TtnReport.Impl
                 var localReportParameters = new List<ReportParameter>();
                 localReportParameters.Add(new ReportParameter("CustomerName", customer.CustomerName));
                 var title = "Rapport de comptabilié du {0}";
-                var tao = string.Format(title, DateTime.Now.Date.ToString("dd/MM/yyyy"));
-                localReportParameters.Add(new ReportParameter("ReportTitleWithDate", tao));
+                var reportTitle = string.Format(title, DateTime.Now.Date.ToString("dd/MM/yyyy"));
+                localReportParameters.Add(new ReportParameter("ReportTitleWithDate", reportTitle));
                 localReportParameters.Add(new ReportParameter("CurrentGroupSoldAmount", _groupSold));
 
                 localReportParameters.Add(new ReportParameter("TontinarReportFooterText", string.Format("{0} - Rapport de comptabilité chez Tontinard.NET", customer.CustomerName)));
@@ -311,9 +311,9 @@ namespace TtnReport.Impl
         {
             var details = new List<TontineRoundParticipantView>();
             var rounds = _tontineRepository.GetTontineRounds(tontineId);
-            foreach (var r in rounds)
+            foreach (var round in rounds)
             {
-                details.AddRange(_tontineRepository.GetTontineRoundParticipantView(r.TontineRoundId));
+                details.AddRange(_tontineRepository.GetTontineRoundParticipantView(round.TontineRoundId));
             }
             return details;
         }
@@ -333,10 +333,10 @@ namespace TtnReport.Impl
             using var lr = new LocalReport();
             lr.DataSources.Clear();
             lr.ReportPath = Path.Combine(Environment.CurrentDirectory, "RdlcRport", "TontinardTontineReport.rdlc");
-            var TontineCashflowDS = new ReportDataSource();
-            TontineCashflowDS.Name = "TontineRoundsCashflowViewDS";
-            TontineCashflowDS.Value = _tontineRepository.GetTontineCashflowRoundsView(TontineId);
-            lr.DataSources.Add(TontineCashflowDS);
+            var rdsTontineCashflow = new ReportDataSource();
+            rdsTontineCashflow.Name = "TontineRoundsCashflowViewDS";
+            rdsTontineCashflow.Value = _tontineRepository.GetTontineCashflowRoundsView(TontineId);
+            lr.DataSources.Add(rdsTontineCashflow);
             var rdsTontineCurrentRoundWiners = new ReportDataSource();
             rdsTontineCurrentRoundWiners.Name = "TontineRoundWinnersViewDS";
             rdsTontineCurrentRoundWiners.Value = _tontineRepository.GetTontineWinnersView(TontineId);
@@ -348,8 +348,8 @@ namespace TtnReport.Impl
 
             var localReportParameters = new List<ReportParameter>();
             localReportParameters.Add(new ReportParameter("CustomerName", customer.CustomerName));
-            var TontineReportName = string.Format("Rapport de la tontine  {0}", tontine.TontineName);
-            localReportParameters.Add(new ReportParameter("TontineReportName", TontineReportName));
+            var tontineReportName = string.Format("Rapport de la tontine  {0}", tontine.TontineName);
+            localReportParameters.Add(new ReportParameter("TontineReportName", tontineReportName));
             localReportParameters.Add(new ReportParameter("TontineSold", string.Format("{0} {1}", soldAmount, _currency)));
             localReportParameters.Add(new ReportParameter("TontineTotalInterest", string.Format("{0} {1}", totalInterestAmount, _currency)));
             localReportParameters.Add(new ReportParameter("TontineSanctionReceived", string.Format("{0} {1}", sanctionPayment, _currency)));

@@ -58,8 +58,8 @@ namespace TontinardApp.Views.PubAssociation
 		private void FillCalanderYear()
 		{
 			_lstCalanderYear.Clear();
-			var lstCalanderasYear = _publicAssociationRepository.GetCalanderYears(_CustomerId);
-			foreach (var item in lstCalanderasYear)
+			var calanderYears = _publicAssociationRepository.GetCalanderYears(_CustomerId);
+			foreach (var item in calanderYears)
 			{
 				_lstCalanderYear.Add(item);
 			}
@@ -70,16 +70,16 @@ namespace TontinardApp.Views.PubAssociation
 		{
 			// SelectedItem is null when the list is cleared during a refill. The form then keeps
 			// its current values.
-			var _currentCalanderYear = (CalanderYear)CalanderYearGrid.SelectedItem;
+			var currentCalanderYear = (CalanderYear)CalanderYearGrid.SelectedItem;
 
-			if ( _currentCalanderYear is not null )
+			if ( currentCalanderYear is not null )
 			{
 				// A non-empty tbxID puts the form in edit mode for that period. ResetValues clears
 				// it back to new-entry mode.
-				tbxID.Text = _currentCalanderYear.CalanderYearId.ToString();
-				DprEndDate.SelectedDate = _currentCalanderYear.EndDate;
-				DprStartDate.SelectedDate = _currentCalanderYear.StartDate;
-				cbxIsCurrent.IsChecked = _currentCalanderYear.IsCurrent;
+				tbxID.Text = currentCalanderYear.CalanderYearId.ToString();
+				DprEndDate.SelectedDate = currentCalanderYear.EndDate;
+				DprStartDate.SelectedDate = currentCalanderYear.StartDate;
+				cbxIsCurrent.IsChecked = currentCalanderYear.IsCurrent;
 			}
 		}
 

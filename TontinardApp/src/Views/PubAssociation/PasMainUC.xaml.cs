@@ -102,11 +102,11 @@ namespace TontinardApp.Views.PubAssociation
             DataContext = this;
             Items = new ObservableCollection<LiveCharts.Definitions.Series.ISeriesView>();
 
-            Func<LiveCharts.ChartPoint, string> nLabel = getLabel =>
+            Func<LiveCharts.ChartPoint, string> labelPoint = chartPoint =>
             {
                 // Shows the value and its share of the whole. For example, 250 out of 1000 shows
                 // as "250 (25.00 %)"; the exact text depends on the culture.
-                return string.Format("{0} ({1:P})", getLabel.Y, getLabel.Participation);
+                return string.Format("{0} ({1:P})", chartPoint.Y, chartPoint.Participation);
             };
 
             //create a series collection to hold a pie series
@@ -131,7 +131,7 @@ namespace TontinardApp.Views.PubAssociation
                     Title = item.Name,
                     Values = new LiveCharts.ChartValues<double> { decimal.ToDouble(item.TotalAmount) },
                     DataLabels = true,
-                    LabelPoint = nLabel
+                    LabelPoint = labelPoint
                 });
             }
 
@@ -235,8 +235,8 @@ namespace TontinardApp.Views.PubAssociation
         private void BtnOpenReport_Click(object sender, RoutedEventArgs e)
         {
             // The report opens as a modal dialog.
-            PubCustomerReportViewer w = new PubCustomerReportViewer(_publicAssociationRepository, _CustomerId);
-            w.ShowDialog();
+            PubCustomerReportViewer reportViewer = new PubCustomerReportViewer(_publicAssociationRepository, _CustomerId);
+            reportViewer.ShowDialog();
         }
     }
 }

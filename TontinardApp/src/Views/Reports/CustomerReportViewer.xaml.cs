@@ -158,10 +158,10 @@ namespace TontinardApp.Views.Reports
         private List<MemberCashflowByFondView> GetMemberCashflowByFondViews()
         {
             var reportDataSouce = new List<MemberCashflowByFondView>();
-            var u = _administrationRepository.GetUsersByCustomer(_CustomerId);
-            foreach (var item in u)
+            var users = _administrationRepository.GetUsersByCustomer(_CustomerId);
+            foreach (var user in users)
             {
-                var memberCashflowByFondViews = _cashflowRepository.GetMemberCashflowByFondView(_CustomerId, item.UserId);
+                var memberCashflowByFondViews = _cashflowRepository.GetMemberCashflowByFondView(_CustomerId, user.UserId);
                 if (memberCashflowByFondViews.Count > 0)
                 {
                     reportDataSouce.AddRange(memberCashflowByFondViews);

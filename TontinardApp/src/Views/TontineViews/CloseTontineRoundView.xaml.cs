@@ -100,9 +100,9 @@ namespace TontinardApp.Views.TontineViews
         {
             _lstTontineParticipant.Clear();
 
-            foreach (TontineParticipant roundParticipant in _tontineRepository.GetTontineParticipants(_tontineRound.TontineId))
+            foreach (TontineParticipant tontineParticipant in _tontineRepository.GetTontineParticipants(_tontineRound.TontineId))
             {
-                _lstTontineParticipant.Add(roundParticipant);
+                _lstTontineParticipant.Add(tontineParticipant);
             }
         }
 

@@ -156,10 +156,10 @@ namespace TontinardApp.Views.TontineViews
                     .ShowDialog();
                     return;
                 }
-                string lalidate = ValidateData();
-                if (!String.IsNullOrEmpty(lalidate))
+                string lErrorMessage = ValidateData();
+                if (!String.IsNullOrEmpty(lErrorMessage))
                 {
-                    new TontinardYesNoMessageBox(lalidate, MessageType.Warning, MessageButtons.Ok)
+                    new TontinardYesNoMessageBox(lErrorMessage, MessageType.Warning, MessageButtons.Ok)
                     .ShowDialog();
                     return;
                 }

@@ -90,7 +90,7 @@ namespace TontinardApp.Views.TontineViews
                 TontinaParticipantsTabItem.Content = mManageTontineParticipantsUC;
 
                 CurrentTontineName = _Tontine.TontineName;
-                RefreshCurrentTontineSOlaAmount();
+                RefreshCurrentTontineSoldAmount();
             }
             catch (Exception ex)
             {
@@ -101,7 +101,7 @@ namespace TontinardApp.Views.TontineViews
 
         protected void RefreshTontineDetailsUI(object sender, EventArgs e)
         {
-            RefreshCurrentTontineSOlaAmount();
+            RefreshCurrentTontineSoldAmount();
         }
 
         /// <summary>
@@ -109,7 +109,7 @@ namespace TontinardApp.Views.TontineViews
         /// then the configured currency is added. For example, 1500.50 with a currency of XAF
         /// displays as "1500.50 XAF" under an invariant culture.
         /// </summary>
-        private void RefreshCurrentTontineSOlaAmount()
+        private void RefreshCurrentTontineSoldAmount()
         {
             Decimal lTontineSold = _tontineRepository.GetTontineSoldAmount(_Tontine.TontineId);
             Decimal lTontineSoldSanction = _tontineRepository.GetTontineSoldOfSanctionPay(_Tontine.TontineId);

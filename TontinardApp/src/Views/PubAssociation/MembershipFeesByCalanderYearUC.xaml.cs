@@ -217,7 +217,7 @@ namespace TontinardApp.Views.PubAssociation
 
         /// <summary>
         /// Only drops the repository reference; no resource is closed here. After this call, a
-        /// selection change or export would throw on the null repository.
+        /// selection change would throw on the null repository.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {

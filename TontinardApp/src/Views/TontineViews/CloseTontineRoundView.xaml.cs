@@ -19,7 +19,7 @@ namespace TontinardApp.Views.TontineViews
         private ITontineRepository _tontineRepository;
 
         /// <summary>
-        /// Id of the round this window closes; every repository read and write here keys on it.
+        /// Id of the round this window closes.
         /// </summary>
         private readonly int _TontineRoundId;
         private readonly TontineRound _tontineRound;

@@ -19,7 +19,7 @@ namespace TontinardApp.Views.TontineViews
         private ITontineRepository _tontineRepository;
 
         /// <summary>
-        /// Id of the round this window closes; every repository read and write here keys on it.
+        /// Id of the round this window closes.
         /// </summary>
         private readonly int _TontineRoundId;
         private readonly TontineRound _tontineRound;
@@ -100,9 +100,9 @@ namespace TontinardApp.Views.TontineViews
         {
             _lstTontineParticipant.Clear();
 
-            foreach (TontineParticipant roundParticipant in _tontineRepository.GetTontineParticipants(_tontineRound.TontineId))
+            foreach (TontineParticipant tontineParticipant in _tontineRepository.GetTontineParticipants(_tontineRound.TontineId))
             {
-                _lstTontineParticipant.Add(roundParticipant);
+                _lstTontineParticipant.Add(tontineParticipant);
             }
         }
 

@@ -23,10 +23,10 @@ namespace TontinardApp.Views.CashlowViews
         private readonly int _LoanId;
 
         /// <summary>
-        /// Dialog for recording a repayment of one of the customer's open loans. A LoanId above
+        /// Dialog for recording a repayment of one of the customer's open loans. A loanId above
         /// zero preselects that loan and locks the selector; zero or negative lets the user pick.
         /// </summary>
-        public PayLoanView(ICashflowRepository cashflowRepository, int customerId, int LoanId)
+        public PayLoanView(ICashflowRepository cashflowRepository, int customerId, int loanId)
         {
             InitializeComponent();
 
@@ -37,7 +37,7 @@ namespace TontinardApp.Views.CashlowViews
 
             _cashflowRepository = cashflowRepository;
             _CustomerId = customerId;
-            _LoanId = LoanId;
+            _LoanId = loanId;
 
             // Runs after the repository is stored because it queries it to fill the loan list.
             SetInitialData();

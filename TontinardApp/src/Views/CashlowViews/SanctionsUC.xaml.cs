@@ -96,9 +96,9 @@ namespace TontinardApp.Views.CashlowViews
             {
                 _lstSanctionView.Clear();
                 var list = _cashflowRepository.GetSanction(_CustomerId);
-                foreach (var cashflow in list)
+                foreach (var sanction in list)
                 {
-                    _lstSanctionView.Add(cashflow);
+                    _lstSanctionView.Add(sanction);
                 }
             }
             catch (Exception ex)
@@ -187,9 +187,9 @@ namespace TontinardApp.Views.CashlowViews
             try
             {
                 // The row button's Tag holds the SanctionId bound in the grid template.
-                var SanctionId = int.Parse(((Button)sender).Tag.ToString());
+                var sanctionId = int.Parse(((Button)sender).Tag.ToString());
 
-                var view = new PaySanctionView(_cashflowRepository, _CustomerId, SanctionId);
+                var view = new PaySanctionView(_cashflowRepository, _CustomerId, sanctionId);
                 if (view.ShowDialog() == true)
                 {
                     FillSanctions();
@@ -207,12 +207,12 @@ namespace TontinardApp.Views.CashlowViews
         {
             try
             {
-                var SanctionId = int.Parse(((Button)sender).Tag.ToString());
+                var sanctionId = int.Parse(((Button)sender).Tag.ToString());
                 // The id comes from a visible row, so it is expected to be in the list; if not,
-                // SanctionView is null and the message line throws into the general catch.
-                var SanctionView = _lstSanctionView.FirstOrDefault(c => c.SanctionId == SanctionId);
+                // sanctionView is null and the message line throws into the general catch.
+                var sanctionView = _lstSanctionView.FirstOrDefault(c => c.SanctionId == sanctionId);
                 var result = new TontinardMessageBox.TontinardYesNoMessageBox(
-                    $"Souhaitez vous vraiment supprimer la sanction de {SanctionView.Display}?",
+                    $"Souhaitez vous vraiment supprimer la sanction de {sanctionView.Display}?",
                     TontinardMessageBox.MessageType.Confirmation,
                     TontinardMessageBox.MessageButtons.YesNo).ShowDialog();
                 // Only an explicit No skips deletion; a null result from the box still proceeds.
@@ -221,7 +221,7 @@ namespace TontinardApp.Views.CashlowViews
                     return;
                 }
 
-                _cashflowRepository.DeleteSanction(SanctionId);
+                _cashflowRepository.DeleteSanction(sanctionId);
                 FillSanctions();
                 OnExecuteCallerMethod();
             }

@@ -113,8 +113,8 @@ namespace TontinardApp.Views.CashlowViews
             try
             {
                 _lstCashflowCustomData.Clear();
-                var TransactionHistory = _cashflowRepository.GetCashflow(_CustomerId);
-                foreach (var cashflow in TransactionHistory)
+                var transactionHistory = _cashflowRepository.GetCashflow(_CustomerId);
+                foreach (var cashflow in transactionHistory)
                 {
                     _lstCashflowCustomData.Add(cashflow);
                 }
@@ -160,9 +160,9 @@ namespace TontinardApp.Views.CashlowViews
                 // The true argument requests only loans still open, so the grid and the total show
                 // outstanding loans only.
                 var lstUnpayLoans = _cashflowRepository.GetLoan(_CustomerId, true);
-                foreach (var sanction in lstUnpayLoans)
+                foreach (var loan in lstUnpayLoans)
                 {
-                    _lstLoanView.Add(sanction);
+                    _lstLoanView.Add(loan);
                 }
                 CurrentUnpayLoanAmount = _lstLoanView.Sum(c => c.RestAmount).ToString() + " " + MyProperties.Instance.Currency;
                 // As with sanctions, mLoansUC is still null during SetInitialData, so the Prêts
@@ -236,17 +236,17 @@ namespace TontinardApp.Views.CashlowViews
                 {
                     itemSourceList.Filter = o =>
                     {
-                        var p = o as CashflowCustomData;
+                        var cashflow = o as CashflowCustomData;
                         // Matching is case-insensitive substring search over every displayed
                         // column; a row matches if any one column contains the text. An empty
                         // column is searched as empty text.
-                        return p.DisplayAmount.ToLower().Contains(filterText.ToLower()) ||
-                                p.CashFlowDate.ToString().ToLower().Contains(filterText.ToLower()) ||
-                                (p.TransationReason ?? "").ToLower().Contains(filterText.ToLower()) ||
-                                (p.TransferTypeName ?? "").ToLower().Contains(filterText.ToLower()) ||
-                                (p.UserFullName ?? "").ToLower().Contains(filterText.ToLower()) ||
-                                (p.Comment ?? "").ToLower().Contains(filterText.ToLower()) ||
-                                (p.CashflowGroupName ?? "").ToLower().Contains(filterText.ToLower());
+                        return cashflow.DisplayAmount.ToLower().Contains(filterText.ToLower()) ||
+                                cashflow.CashFlowDate.ToString().ToLower().Contains(filterText.ToLower()) ||
+                                (cashflow.TransationReason ?? "").ToLower().Contains(filterText.ToLower()) ||
+                                (cashflow.TransferTypeName ?? "").ToLower().Contains(filterText.ToLower()) ||
+                                (cashflow.UserFullName ?? "").ToLower().Contains(filterText.ToLower()) ||
+                                (cashflow.Comment ?? "").ToLower().Contains(filterText.ToLower()) ||
+                                (cashflow.CashflowGroupName ?? "").ToLower().Contains(filterText.ToLower());
                     };
                 }
             }
@@ -411,8 +411,8 @@ namespace TontinardApp.Views.CashlowViews
             {
                 _logger.Error("Aucun fond disponible pour effectuer des transactions.Créez d'abord des fond et essayez à nouveau");
 
-                TontinardYesNoMessageBox NoGroupMessageBox = new TontinardYesNoMessageBox("Creez d'abord des fonds afin de pourvoir éffectuer des transactions.", MessageType.Error, MessageButtons.Ok);
-                NoGroupMessageBox.ShowDialog();
+                TontinardYesNoMessageBox noGroupMessageBox = new TontinardYesNoMessageBox("Creez d'abord des fonds afin de pourvoir éffectuer des transactions.", MessageType.Error, MessageButtons.Ok);
+                noGroupMessageBox.ShowDialog();
                 ((MainWindow)Window.GetWindow(this)).ChangePage(
                                 new AccountingConfiguration(
                                     _administrationRepository,
@@ -463,11 +463,11 @@ namespace TontinardApp.Views.CashlowViews
                 // The grid row's button carries the sanction Id in its Tag; the parse fails only
                 // if the binding yields no valid integer.
                 int sanctionId = int.Parse(((Button)sender).Tag.ToString());
-                PaySanctionView CrudView = new PaySanctionView(
+                PaySanctionView paySanctionView = new PaySanctionView(
                                     _cashflowRepository,
                                 _CustomerId,
                                 sanctionId);
-                var dialogResult = CrudView.ShowDialog();
+                var dialogResult = paySanctionView.ShowDialog();
                 if (dialogResult == true)
                 {
                     FillTransactionHistory();
@@ -492,7 +492,7 @@ namespace TontinardApp.Views.CashlowViews
         {
             PerformLoanCall(false);
         }
-        private void PerformLoanCall(bool IsPredefined)
+        private void PerformLoanCall(bool isPredefined)
         {
             try
             {
@@ -500,7 +500,7 @@ namespace TontinardApp.Views.CashlowViews
                                                     _administrationRepository,
                                                 _cashflowRepository,
                                                 _CustomerId,
-                                                IsPredefined);
+                                                isPredefined);
                 var dialogResult = mLoanCrudView.ShowDialog();
                 if (dialogResult == true)
                 {
@@ -510,12 +510,12 @@ namespace TontinardApp.Views.CashlowViews
                     FillOpenLoans();
                 }
             }
-            catch (NoCashflowGroupException NoGroupEx)
+            catch (NoCashflowGroupException noGroupEx)
             {
-                _logger.Error("Can perform transaction: ", NoGroupEx);
+                _logger.Error("Can perform transaction: ", noGroupEx);
 
-                TontinardYesNoMessageBox NoGroupMessageBox = new TontinardYesNoMessageBox("Creez d'abord des fonds afin de pourvoir éffectuer des transactions.", MessageType.Error, MessageButtons.Ok);
-                NoGroupMessageBox.ShowDialog();
+                TontinardYesNoMessageBox noGroupMessageBox = new TontinardYesNoMessageBox("Creez d'abord des fonds afin de pourvoir éffectuer des transactions.", MessageType.Error, MessageButtons.Ok);
+                noGroupMessageBox.ShowDialog();
                 ((MainWindow)Window.GetWindow(this)).ChangePage(
                                 new AccountingConfiguration(
                                     _administrationRepository,
@@ -533,11 +533,11 @@ namespace TontinardApp.Views.CashlowViews
             {
                 // The loan Id comes from the Tag bound on the row's Payer button.
                 int loanId = int.Parse(((Button)sender).Tag.ToString());
-                PayLoanView mLoanCrudView = new PayLoanView(
+                PayLoanView payLoanView = new PayLoanView(
                                     _cashflowRepository,
                                 _CustomerId,
                                 loanId);
-                var dialogResult = mLoanCrudView.ShowDialog();
+                var dialogResult = payLoanView.ShowDialog();
                 if (dialogResult == true)
                 {
                     FillTransactionHistory();

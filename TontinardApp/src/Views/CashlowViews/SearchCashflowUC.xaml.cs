@@ -56,7 +56,7 @@ namespace TontinardApp.Views.CashlowViews
         /// Replaces the results with the cash movements of the active customer matching the text;
         /// on failure the error text is shown and the list stays cleared.
         /// </summary>
-        private void PerformUsersFilterByText(string filterText)
+        private void PerformCashflowFilterByText(string filterText)
         {
             _listOfSearchResults.Clear();
 
@@ -98,7 +98,7 @@ namespace TontinardApp.Views.CashlowViews
                 {
                     _filterText = value;
                     OnPropertyChanged("FilterText");
-                    PerformUsersFilterByText(_filterText);
+                    PerformCashflowFilterByText(_filterText);
                 }
             }
         } 

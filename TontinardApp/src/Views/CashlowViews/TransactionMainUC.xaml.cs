@@ -218,7 +218,7 @@ namespace TontinardApp.Views.CashlowViews
 
 
         }
-        private void PerformUsersFilterByText(string filterText)
+        private void PerformCashflowFilterByText(string filterText)
         {
             try
             {
@@ -272,7 +272,7 @@ namespace TontinardApp.Views.CashlowViews
                     OnPropertyChanged("FilterText");
                     // The filter is re-applied on every keystroke because the search box binding
                     // updates on PropertyChanged.
-                    PerformUsersFilterByText(_filterText);
+                    PerformCashflowFilterByText(_filterText);
                 }
             }
         }

@@ -103,7 +103,7 @@ namespace TontinardApp.Views.CashlowViews
             }
             catch (Exception ex)
             {
-                _logger.Error("Error FillOpenLoans: ", ex);
+                _logger.Error("Error FillSanctions: ", ex);
             }
         }
         #endregion

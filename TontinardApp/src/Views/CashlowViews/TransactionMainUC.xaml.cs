@@ -126,7 +126,7 @@ namespace TontinardApp.Views.CashlowViews
             }
             catch (Exception ex)
             {
-                _logger.Error("Error FillTransactionHustory: ", ex);
+                _logger.Error("Error FillTransactionHistory: ", ex);
             }
         }
         public void FillOpenSanctions()
@@ -512,7 +512,7 @@ namespace TontinardApp.Views.CashlowViews
             }
             catch (NoCashflowGroupException noGroupEx)
             {
-                _logger.Error("Can perform transaction: ", noGroupEx);
+                _logger.Error("Can't perform transaction: ", noGroupEx);
 
                 TontinardYesNoMessageBox noGroupMessageBox = new TontinardYesNoMessageBox("Creez d'abord des fonds afin de pourvoir éffectuer des transactions.", MessageType.Error, MessageButtons.Ok);
                 noGroupMessageBox.ShowDialog();

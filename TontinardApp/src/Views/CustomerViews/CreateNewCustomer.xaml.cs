@@ -284,7 +284,7 @@ namespace TontinardApp.Views.CustomerViews
                 string msg = ex?.Message ?? "";
                 TontinardYesNoMessageBox messageBox = new TontinardYesNoMessageBox(string.Format("L'opération à échoué: {0}", msg), MessageType.Warning, MessageButtons.Ok);
                 messageBox.ShowDialog();
-                _logger.Error("Erreur lors de la creartion d'une comptabilité", ex);
+                _logger.Error("Erreur lors de la modification d'une comptabilité", ex);
             }
 
             // Reached after a failure too, so the dialog closes with true even when the update

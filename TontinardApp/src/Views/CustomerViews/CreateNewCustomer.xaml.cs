@@ -118,7 +118,7 @@ namespace TontinardApp.Views.CustomerViews
 
             Currencies.ItemsSource = _Currencies;
 
-            //Load data for edit modus or put default values for create new Customer
+            //Load the edited Customer's data in edit modus
             if (_custormerPageRequestData.IsEditModus)
             {
                 // Only the name and currency are copied into the form; the type is shown but
@@ -140,7 +140,7 @@ namespace TontinardApp.Views.CustomerViews
                 CustomerType.IsEnabled = false;
             }
 
-            //if the user is a super admin or user is'nt a super admin , but is in edit customer
+            //Hide the admin fields in edit modus, or when a user who is not a super admin already has a user id
             if ((_custormerPageRequestData.IsSuperAdmin && _custormerPageRequestData.IsEditModus) || (!_custormerPageRequestData.IsSuperAdmin && (_custormerPageRequestData.UserId > 0 || _custormerPageRequestData.IsEditModus)))
             {
                 // Hidden rather than Collapsed, so the window keeps the same height whether or not

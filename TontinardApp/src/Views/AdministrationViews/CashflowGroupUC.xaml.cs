@@ -50,9 +50,9 @@ namespace TontinardApp.Views.AdministrationViews
                 // Cleared before reloading, so if the repository throws, the grid stays empty and
                 // the error is only logged.
                 _lstCashflowGroups.Clear();
-                foreach (CashflowGroup CashflowGroup in _administrationRepository.GetCashflowGroupByCustomer(_CustomerId,_IsPublicCustomer))
+                foreach (CashflowGroup cashflowGroup in _administrationRepository.GetCashflowGroupByCustomer(_CustomerId,_IsPublicCustomer))
                 {
-                    _lstCashflowGroups.Add(CashflowGroup);
+                    _lstCashflowGroups.Add(cashflowGroup);
                 }
 
             }catch(Exception ex)

@@ -119,18 +119,18 @@ namespace TontinardApp.Views.AdministrationViews
             try
             {
                 // The record to update is found in the loaded list by the id shown in the
-                // read-only ID box; a missing id makes c null and the update fails into the catch.
+                // read-only ID box; a missing id makes loanType null and the update fails into the catch.
                 var id = Convert.ToInt32(tbxID.Text);
-                LoanTypeModelView c = _lstLoanTypes.FirstOrDefault<LoanTypeModelView>(entry => entry.LoanTypeId == id);
+                LoanTypeModelView loanType = _lstLoanTypes.FirstOrDefault<LoanTypeModelView>(entry => entry.LoanTypeId == id);
 
-                c.ShortDescription = tbxDescription.Text;
-                c.InterestRateInPercent = decimal.Parse(tbxInterestRateInPercent.Text);
-                c.RepaymentPeriodValue = int.Parse(tbxRepaymentPeriodValue.Text);
-                c.PeriodTypeId = ((PeriodType)CbxPeriodType.SelectedItem).PeriodTypeId;
+                loanType.ShortDescription = tbxDescription.Text;
+                loanType.InterestRateInPercent = decimal.Parse(tbxInterestRateInPercent.Text);
+                loanType.RepaymentPeriodValue = int.Parse(tbxRepaymentPeriodValue.Text);
+                loanType.PeriodTypeId = ((PeriodType)CbxPeriodType.SelectedItem).PeriodTypeId;
                 // A null IsChecked converts to false.
-                c.IsActiv = (Convert.ToBoolean(cbxIsAtiv.IsChecked)) ? true : false;
+                loanType.IsActiv = (Convert.ToBoolean(cbxIsAtiv.IsChecked)) ? true : false;
 
-                _administrationRepository.UpdateLoanType(c);
+                _administrationRepository.UpdateLoanType(loanType);
             }
             catch (Exception ex)
             {
@@ -225,8 +225,8 @@ namespace TontinardApp.Views.AdministrationViews
         {
             if (LoanTypeGrid.SelectedItem != null)
             {
-                LoanTypeModelView p = (LoanTypeModelView)LoanTypeGrid.SelectedItem;
-                setSelectedData(p);
+                LoanTypeModelView selectedLoanType = (LoanTypeModelView)LoanTypeGrid.SelectedItem;
+                setSelectedData(selectedLoanType);
             }
         }
 
@@ -237,10 +237,10 @@ namespace TontinardApp.Views.AdministrationViews
         {
             try
             {
-                var result = _lstLoanTypes.FirstOrDefault<LoanTypeModelView>(t => t.LoanTypeId == id);
-                // If the id is not in the loaded list, result is null and reading ShortDescription
+                var loanType = _lstLoanTypes.FirstOrDefault<LoanTypeModelView>(t => t.LoanTypeId == id);
+                // If the id is not in the loaded list, loanType is null and reading ShortDescription
                 // throws before the dialog opens.
-                TontinardYesNoMessageBox dialog = new TontinardYesNoMessageBox(String.Format("Souhaitez vous vraiment supprimer le type de prêt: {0}?", result.ShortDescription), MessageType.Confirmation, MessageButtons.YesNo);
+                TontinardYesNoMessageBox dialog = new TontinardYesNoMessageBox(String.Format("Souhaitez vous vraiment supprimer le type de prêt: {0}?", loanType.ShortDescription), MessageType.Confirmation, MessageButtons.YesNo);
                 var dr = dialog.ShowDialog();
 
                 // Only an explicit false cancels; a null dialog result goes on to the delete.

@@ -43,27 +43,27 @@ namespace TontinardApp.Views.AdministrationViews
             {
                 this._lstTransactionTyps.Clear();
                 IEnumerable<TransactionTyp> datas = this._administrationRepository.GetTransactionTypByCustomer(this._CustomerId,false,this._IsPublicAssociation);
-                foreach (TransactionTyp v in datas)
+                foreach (TransactionTyp transactionTyp in datas)
                 {
                     this._lstTransactionTyps.Add(new TransactionTypViewModel
                     {
-                        TransferTypeId = v.TransferTypeId,
-                        CustomerId = v.CustomerId,
-                        Description = v.Description,
-                        IsActiv = v.IsActiv,
-                        IsSystem = v.IsSystem,
-                        Name = v.Name,
-                        TransactionTypId = v.TransactionTypId,
+                        TransferTypeId = transactionTyp.TransferTypeId,
+                        CustomerId = transactionTyp.CustomerId,
+                        Description = transactionTyp.Description,
+                        IsActiv = transactionTyp.IsActiv,
+                        IsSystem = transactionTyp.IsSystem,
+                        Name = transactionTyp.Name,
+                        TransactionTypId = transactionTyp.TransactionTypId,
                     });
                 }
 
                 this._lstTransferType.Clear();
-                foreach (TransferType v in this._administrationRepository.GetTransferType())
+                foreach (TransferType transferType in this._administrationRepository.GetTransferType())
                 {
                     this._lstTransferType.Add( new TransferType
                     {
-                        Description = v.Description,
-                        TransferTypeId = v.TransferTypeId,
+                        Description = transferType.Description,
+                        TransferTypeId = transferType.TransferTypeId,
                     });
                 }
             }
@@ -97,8 +97,8 @@ namespace TontinardApp.Views.AdministrationViews
         {
             if (this.transactionTypGrid.SelectedItem != null)
             {
-                TransactionTypViewModel currentCashSafe = (TransactionTypViewModel)this.transactionTypGrid.SelectedItem;
-                setSelectedData(currentCashSafe);
+                TransactionTypViewModel selectedTransactionTyp = (TransactionTypViewModel)this.transactionTypGrid.SelectedItem;
+                setSelectedData(selectedTransactionTyp);
             }
         }
         void ResetEntryFields()

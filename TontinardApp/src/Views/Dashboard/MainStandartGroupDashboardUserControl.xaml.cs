@@ -163,10 +163,10 @@ namespace TontinardApp.Views.Dashboard
 
                 TontinardYesNoMessageBox tontinardYesNoMessageBox = new TontinardYesNoMessageBox(string.Format("!!Attention!!! Cette action est irréversible.\n Souhaitez vous vraiment supprimer toute la comptablité de {0}", customer.CustomerName),
                                                                                 MessageType.Warning, MessageButtons.YesNo);
-                var createNewCustomer = tontinardYesNoMessageBox.ShowDialog();
+                var confirmDelete = tontinardYesNoMessageBox.ShowDialog();
 
                 // Value throws if the dialog returns null, and that exception is logged as well.
-                if (createNewCustomer.Value)
+                if (confirmDelete.Value)
                 {
                     _administrationRepository.DeleteCustomer(toDeletecustomerId);
 

@@ -128,7 +128,7 @@ namespace TontinardApp.Views.AdministrationViews
                 loanType.RepaymentPeriodValue = int.Parse(tbxRepaymentPeriodValue.Text);
                 loanType.PeriodTypeId = ((PeriodType)CbxPeriodType.SelectedItem).PeriodTypeId;
                 // A null IsChecked converts to false.
-                loanType.IsActiv = (Convert.ToBoolean(cbxIsAtiv.IsChecked)) ? true : false;
+                loanType.IsActiv = Convert.ToBoolean(cbxIsAtiv.IsChecked);
 
                 _administrationRepository.UpdateLoanType(loanType);
             }

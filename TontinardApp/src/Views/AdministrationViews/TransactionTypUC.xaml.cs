@@ -127,7 +127,7 @@ namespace TontinardApp.Views.AdministrationViews
                 {
                     data.Description = this.tbxDescription.Text;
                     data.Name = this.tbxName.Text;
-                    data.IsActiv = this.cbxIsAtiv.IsChecked == true ? true : false;
+                    data.IsActiv = this.cbxIsAtiv.IsChecked == true;
                     data.TransferTypeId = ( ( TransferType)this.CbxTransferType.SelectedItem ).TransferTypeId;
 
                     this._administrationRepository.UpdateTransactionTyp(data);

@@ -116,8 +116,8 @@ namespace TontinardApp.Views.Dashboard
                 // The role is looked up per group, so IsAdmin and IsSuperAdmin are overwritten on
                 // each open; at most one of the two ends up true.
                 UserRole customerRole = _administrationRepository.GetUserRole(selectedCustomer.CustomerId, MyProperties.Instance.ActivUserId);
-                MyProperties.Instance.IsAdmin = customerRole == UserRole.GROUPADMIN ? true : false;
-                MyProperties.Instance.IsSuperAdmin = customerRole == UserRole.SUPERADMIN ? true : false;
+                MyProperties.Instance.IsAdmin = customerRole == UserRole.GROUPADMIN;
+                MyProperties.Instance.IsSuperAdmin = customerRole == UserRole.SUPERADMIN;
 
                 MainWindow mainWindow = (MainWindow)Window.GetWindow(this);
                 mainWindow.CurrentPageMainTitle = selectedCustomer.CustomerName;

@@ -91,8 +91,8 @@ namespace TontinardApp.Views.AdministrationViews
             {
                 int idValue = Convert.ToInt32(tbxID.Text);
                 var currentCashflowGroup = _lstCashflowGroups.FirstOrDefault(c => c.CashflowGroupId == idValue);
-                // Only the sanction fund is blocked here. The member-fees fund can be edited, and
-                // both are protected only from deletion.
+                // Only the sanction fund is blocked here. The member-fees fund can be edited and is
+                // protected only from deletion.
                 if (currentCashflowGroup.IsSystemSanctionFond)
                 {
                     System.Windows.MessageBox.Show(Resource1.NO_DEL_SYSTEM_CONFIGURATION, Resource1.WARNING_BOX_TITLE);

@@ -147,8 +147,7 @@ namespace TontinardApp.Views.AdministrationViews
         private string GetArchivDestinationFilePath()
         {            
             // The "yyyyddMHHmmss" pattern puts the day before the month and uses an unpadded
-            // month, e.g. 2024-03-07 14:05:09 gives "20240731405 09" without the space, i.e.
-            // "2024073140509".
+            // month, e.g. 2024-03-07 14:05:09 gives "2024073140509".
             return Path.Combine(_GlobalAppConfigurationViewModel.AppDatabaseAchivRootPath, ARCHIV_SUBDIR, DateTime.Now.ToString("yyyyddMHHmmss") + "_" + MainWindow.AccountingDatabaseFileName);
         }
 

@@ -116,8 +116,8 @@ namespace TontinardApp.Views.Dashboard
                 // The role is looked up per group, so IsAdmin and IsSuperAdmin are overwritten on
                 // each open; at most one of the two ends up true.
                 UserRole customerRole = _administrationRepository.GetUserRole(selectedCustomer.CustomerId, MyProperties.Instance.ActivUserId);
-                MyProperties.Instance.IsAdmin = customerRole == UserRole.GROUPADMIN ? true : false;
-                MyProperties.Instance.IsSuperAdmin = customerRole == UserRole.SUPERADMIN ? true : false;
+                MyProperties.Instance.IsAdmin = customerRole == UserRole.GROUPADMIN;
+                MyProperties.Instance.IsSuperAdmin = customerRole == UserRole.SUPERADMIN;
 
                 MainWindow mainWindow = (MainWindow)Window.GetWindow(this);
                 mainWindow.CurrentPageMainTitle = selectedCustomer.CustomerName;
@@ -163,10 +163,10 @@ namespace TontinardApp.Views.Dashboard
 
                 TontinardYesNoMessageBox tontinardYesNoMessageBox = new TontinardYesNoMessageBox(string.Format("!!Attention!!! Cette action est irréversible.\n Souhaitez vous vraiment supprimer toute la comptablité de {0}", customer.CustomerName),
                                                                                 MessageType.Warning, MessageButtons.YesNo);
-                var createNewCustomer = tontinardYesNoMessageBox.ShowDialog();
+                var confirmDelete = tontinardYesNoMessageBox.ShowDialog();
 
                 // Value throws if the dialog returns null, and that exception is logged as well.
-                if (createNewCustomer.Value)
+                if (confirmDelete.Value)
                 {
                     _administrationRepository.DeleteCustomer(toDeletecustomerId);
 

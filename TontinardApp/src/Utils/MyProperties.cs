@@ -101,7 +101,7 @@ namespace TontinardApp.Utils
             get { return _ActivCustomerId; }
             set
             {
-                _ActivCustomerId = value; ;
+                _ActivCustomerId = value;
                 PropertyChanged?.Invoke(this,
                     new PropertyChangedEventArgs("ActivCustomerId"));
             }

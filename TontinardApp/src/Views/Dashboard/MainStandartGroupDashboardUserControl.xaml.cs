@@ -107,8 +107,8 @@ namespace TontinardApp.Views.Dashboard
                 MyProperties.Instance.ActivCustomerName = selectedCustomer.CustomerName;
                 MyProperties.Instance.ActivCustomerId = selectedCustomer.CustomerId;
 
-                // A group counts as public only when its type code is exactly "PAS".
-                MyProperties.Instance.IsPublicCustomer = _administrationRepository.GetCustomerTypById(selectedCustomer.CustomerTypId).Code == "PAS";
+                // A group counts as public only when its type code is exactly CustomerTypPAS.
+                MyProperties.Instance.IsPublicCustomer = _administrationRepository.GetCustomerTypById(selectedCustomer.CustomerTypId).Code == TontinardModelUtils.CustomerTypPAS;
 
 
                 MyProperties.Instance.Currency = _administrationRepository.GetCurrency(selectedCustomer.CurrencyId).Description;

@@ -159,7 +159,7 @@ namespace TontinardApp.Views.TontineViews
 
             if (!(_tontineRepository is null))
             {
-                _tontineRepository = null!;
+                _tontineRepository = null;
             }
 
             _disposed = true;
@@ -372,7 +372,7 @@ namespace TontinardApp.Views.TontineViews
 
                 foreach (var item in UserContributionsTatesMyListView.Items)
                 {
-                    list.Add((TontineRoundParticipantView)item!);
+                    list.Add((TontineRoundParticipantView)item);
                 }
 
                 _tontineRepository.CloseTontineRound(list);

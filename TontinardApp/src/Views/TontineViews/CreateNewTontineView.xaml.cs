@@ -63,15 +63,15 @@ namespace TontinardApp.Views.TontineViews
         private void SetInitilaData()
         {
             CreateModifiedTitle = Resource1.CREATE_OR_MODIFIED_TONTINE_INFO;
-            DprStartDate!.DisplayDateStart = DateTime.Now;
-            DprStartDate!.SelectedDate = DateTime.Now;
-            DprStartDate!.DisplayDateEnd = DateTime.Now.AddMonths(24);
+            DprStartDate.DisplayDateStart = DateTime.Now;
+            DprStartDate.SelectedDate = DateTime.Now;
+            DprStartDate.DisplayDateEnd = DateTime.Now.AddMonths(24);
 
-            CbxFrenquency!.ItemsSource = _tontineRepository!.GetFrequencies();
-            CbxTontineType!.ItemsSource = _tontineRepository!.GetTontineTypes();
+            CbxFrenquency.ItemsSource = _tontineRepository.GetFrequencies();
+            CbxTontineType.ItemsSource = _tontineRepository.GetTontineTypes();
             // Both penalty fields start at 0 so the parses in BtnSave_Click have text to read.
-            TbxSanctionAmount!.Text = "0";
-            TbxSanctionPercentage!.Text = "0";
+            TbxSanctionAmount.Text = "0";
+            TbxSanctionPercentage.Text = "0";
         }
 
         #endregion Constructors
@@ -105,16 +105,16 @@ namespace TontinardApp.Views.TontineViews
             {
                 Tontine tontine = new Tontine
                 {
-                    ContributionAmount = decimal.Parse(TbxContributionAmount!.Text),
+                    ContributionAmount = decimal.Parse(TbxContributionAmount.Text),
                     CustomerId = _CustomerId,
-                    FrequencyId = (int)CbxFrenquency!.SelectedValue,
+                    FrequencyId = (int)CbxFrenquency.SelectedValue,
                     IsActiv = true,
                     OwnerName = MyProperties.Instance.ActivUserFullName,
-                    SanctionByFailureAmount = decimal.Parse(TbxSanctionAmount!.Text),
-                    SanctionByFailurePercent = decimal.Parse(TbxSanctionPercentage!.Text),
-                    StartDate = DprStartDate!.SelectedDate ?? DateTime.Now,
-                    TontineName = TbxTontineName!.Text,
-                    TontineTypeId = (int)CbxTontineType!.SelectedValue,
+                    SanctionByFailureAmount = decimal.Parse(TbxSanctionAmount.Text),
+                    SanctionByFailurePercent = decimal.Parse(TbxSanctionPercentage.Text),
+                    StartDate = DprStartDate.SelectedDate ?? DateTime.Now,
+                    TontineName = TbxTontineName.Text,
+                    TontineTypeId = (int)CbxTontineType.SelectedValue,
                     Terminated = false,
                     PaymentMode = "NONE"
                 };
@@ -122,11 +122,11 @@ namespace TontinardApp.Views.TontineViews
                 if (_IsEditMode)
                 {
                     tontine.TontineId = _TontineId;
-                    _tontineRepository!.UpdateTontine(tontine);
+                    _tontineRepository.UpdateTontine(tontine);
                 }
                 else
                 {
-                    _tontineRepository!.CreateTontine(tontine);
+                    _tontineRepository.CreateTontine(tontine);
                 }
 
                 DialogResult = true;
@@ -177,17 +177,17 @@ namespace TontinardApp.Views.TontineViews
 
             if (!(_RequiredFiedValidationRule is null))
             {
-                _RequiredFiedValidationRule = null!;
+                _RequiredFiedValidationRule = null;
             }
 
             if (!(_administrationRepository is null))
             {
-                _administrationRepository = null!;
+                _administrationRepository = null;
             }
 
             if (!(_tontineRepository is null))
             {
-                _tontineRepository = null!;
+                _tontineRepository = null;
             }
 
             _disposed = true;
@@ -201,10 +201,10 @@ namespace TontinardApp.Views.TontineViews
         /// </summary>
         private void TbxSanctionPercentage_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (!string.IsNullOrEmpty(TbxSanctionPercentage!.Text.Trim())
-                && decimal.TryParse(TbxSanctionPercentage!.Text, out decimal lPercentage) && lPercentage > 0)
+            if (!string.IsNullOrEmpty(TbxSanctionPercentage.Text.Trim())
+                && decimal.TryParse(TbxSanctionPercentage.Text, out decimal lPercentage) && lPercentage > 0)
             {
-                TbxSanctionAmount!.Text = "0";
+                TbxSanctionAmount.Text = "0";
             }
         }
 
@@ -214,10 +214,10 @@ namespace TontinardApp.Views.TontineViews
         /// </summary>
         private void TbxSanctionAmount_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (!string.IsNullOrEmpty(TbxSanctionAmount!.Text.Trim())
-                && decimal.TryParse(TbxSanctionAmount!.Text, out decimal lAmount) && lAmount > 0)
+            if (!string.IsNullOrEmpty(TbxSanctionAmount.Text.Trim())
+                && decimal.TryParse(TbxSanctionAmount.Text, out decimal lAmount) && lAmount > 0)
             {
-                TbxSanctionPercentage!.Text = "0";
+                TbxSanctionPercentage.Text = "0";
             }
         }
     }
